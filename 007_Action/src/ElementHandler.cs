@@ -1,0 +1,4 @@
+/// <summary>
+/// Reads one XML element.
+/// </summary>
+internal delegate void ElementHandler();

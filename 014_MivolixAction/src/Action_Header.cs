@@ -1,0 +1,9 @@
+/*
+ * Declares a parameterless, void-returning callback type visible only inside this assembly.
+ */
+using System;
+
+namespace Mivolix.Action
+{
+	internal delegate void XmlElementFoundEventHandler();
+}

@@ -1,0 +1,13 @@
+/*
+ * Shows recognition results for an image set and filter setting and returns the user's dialog
+ * choice.
+ */
+namespace DocumentCapture
+{
+    using System.Windows.Forms;
+
+    public interface IRecognitionResultWindow
+    {
+        DialogResult ShowConfirmation(IImageFilterSetting setting, IImageDatabase database, bool isSeparator);
+    }
+}
