@@ -19,7 +19,7 @@ namespace DocumentCapture.Core
         /// load; changing it makes files saved earlier skip this rule.
         /// </summary>
         private static Guid typeId = new Guid("8F9CBC59-015E-4A28-86C2-00DC8C44B667");
-        IImageFilter filter;
+        Mivolix.Imaging.Filter.IImageFilter filter;
 
         BarcodeSetting bw;
         public BarcodeSetting BarcodeSettings
@@ -33,12 +33,12 @@ namespace DocumentCapture.Core
           BarcodeSettings = new BarcodeSetting();
         }
 
-        public IImageFilter CreateFilter()
+        public Mivolix.Imaging.Filter.IImageFilter CreateFilter()
         {   
             string path = Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location );
             Assembly assembly = Assembly.LoadFile( Path.Combine( path, "OBRFilter.dll" ) );
     
-            filter = ( IImageFilter ) assembly.CreateInstance( "Mivolix.Imaging.Filter.OBRFilter" );
+            filter = ( Mivolix.Imaging.Filter.IImageFilter ) assembly.CreateInstance( "Mivolix.Imaging.Filter.OBRFilter" );
 
             filter.SetFilterProperty("DetectAllArea_Enabled", BarcodeSettings.DetectAllArea);
             filter.SetFilterProperty("TargetArea", BarcodeSettings.TargetArea);

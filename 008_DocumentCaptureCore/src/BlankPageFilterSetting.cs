@@ -16,7 +16,7 @@ namespace DocumentCapture.Core
     public class BlankPageFilterSetting : IImageFilterSetting
     {
         private static Guid typeId = new Guid("1FE376E5-5B85-4C28-BA2A-2636CE21B435");
-        IImageFilter filter;
+        Mivolix.Imaging.Filter.IImageFilter filter;
 
         /// <summary>
         /// 検知レベルを取得、設定する。(BlankPageDetectionLevel)
@@ -38,11 +38,11 @@ namespace DocumentCapture.Core
         /// <summary>
         /// 白紙ページフィルターを作成します。
         /// </summary>
-        public IImageFilter CreateFilter()
+        public Mivolix.Imaging.Filter.IImageFilter CreateFilter()
         {
             string path = Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location );
             Assembly assembly = Assembly.LoadFile( Path.Combine( path, "BlankPageFilter.dll" ) );
-            this.filter = ( IImageFilter ) assembly.CreateInstance( "Mivolix.Imaging.Filter.BlankPageFilter" );
+            this.filter = ( Mivolix.Imaging.Filter.IImageFilter ) assembly.CreateInstance( "Mivolix.Imaging.Filter.BlankPageFilter" );
             // The filter receives the enum's integer value, the same number Save writes, so the
             // enum's numbering has to stay stable for saved files and the filter to agree.
             filter.SetFilterProperty("Prop_DetectionLevel", (int)DetectionLevel);

@@ -8,6 +8,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using Mivolix.Imaging.Filter;
 
 namespace DocumentCapture.Core
 {
@@ -29,7 +30,7 @@ namespace DocumentCapture.Core
           }
         }
 
-        public IImageFilter CreateFilter()
+        public Mivolix.Imaging.Filter.IImageFilter CreateFilter()
         {
           return new FixedPageFilterSetting.FixedPageCounter( this.SeparationPageCount );
         }
@@ -95,7 +96,7 @@ namespace DocumentCapture.Core
             }
         }
 
-        class FixedPageCounter : IImageFilter
+        class FixedPageCounter : Mivolix.Imaging.Filter.IImageFilter
         {
           int separationPage = 1;
           int index = 0;

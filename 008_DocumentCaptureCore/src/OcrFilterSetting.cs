@@ -18,7 +18,7 @@ namespace DocumentCapture.Core
     public class OcrFilterSetting : IImageFilterSetting
     {
         private static Guid typeId = new Guid("1372EBA2-8927-4F88-88E6-77AF2395E300");
-        IImageFilter filter;
+        Mivolix.Imaging.Filter.IImageFilter filter;
 
         OcrSetting bx;
         public OcrSetting OcrSettings
@@ -46,14 +46,14 @@ namespace DocumentCapture.Core
         /// <summary>
         /// OCRフィルターを作成します。
         /// </summary>
-        public IImageFilter CreateFilter()
+        public Mivolix.Imaging.Filter.IImageFilter CreateFilter()
         {
             string path = Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location );
             // Assembly.LoadFile throws if the library is missing from that directory, and the cast
             // below throws if the created type does not implement IImageFilter.
             Assembly assembly = Assembly.LoadFile( Path.Combine( path, "OCRFilter.dll" ) );
             
-            this.filter = ( IImageFilter ) assembly.CreateInstance( "Mivolix.Imaging.Filter.OCRFilter" );
+            this.filter = ( Mivolix.Imaging.Filter.IImageFilter ) assembly.CreateInstance( "Mivolix.Imaging.Filter.OCRFilter" );
 
             filter.SetFilterProperty("DetectAllArea_Enabled", OcrSettings.DetectAllArea);
             filter.SetFilterProperty("TargetArea", OcrSettings.TargetArea);

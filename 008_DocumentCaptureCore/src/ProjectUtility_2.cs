@@ -13,6 +13,7 @@ using System.Threading;
 
 namespace DocumentCapture.Core
 {
+#if SECOND_DATE_TIME_FORMAT // TwainDocumentScanner.cs holds the numbering stored in files
 	/// <summary>
 	/// Indicates DateFormat.
 	/// </summary>
@@ -39,6 +40,7 @@ namespace DocumentCapture.Core
 		HH_MM_SS	= 2,
 		HHdotMMdotSS= 3
 	}
+#endif
 
 	/// <summary>
 	/// This class indicates a naming item that is filled with a date and time.

@@ -337,15 +337,15 @@ namespace DocumentCapture.Core
 			{
 				case ImageType.Auto:
 				case ImageType.Color:
-					return new ImageOption[] { ImageOption.None };
+					return new ImageOption[] { ImageOption.Off };
 				case ImageType.BW:
 				case ImageType.Gray:
 					if (this.SupportColorDropout)
-						return new ImageOption[] { ImageOption.None, ImageOption.EnhanceRed, ImageOption.EnhanceGreen, ImageOption.EnhanceBlue, ImageOption.DropoutRed, ImageOption.DropoutGreen, ImageOption.DropoutBlue };
+						return new ImageOption[] { ImageOption.Off, ImageOption.EnhanceRed, ImageOption.EnhanceGreen, ImageOption.EnhanceBlue, ImageOption.DropoutRed, ImageOption.DropoutGreen, ImageOption.DropoutBlue };
 					else
-						return new ImageOption[] { ImageOption.None, ImageOption.EnhanceRed, ImageOption.EnhanceGreen, ImageOption.EnhanceBlue };
+						return new ImageOption[] { ImageOption.Off, ImageOption.EnhanceRed, ImageOption.EnhanceGreen, ImageOption.EnhanceBlue };
 				default:
-					return new ImageOption[] { ImageOption.None };
+					return new ImageOption[] { ImageOption.Off };
 			}
 		}
 

@@ -204,7 +204,7 @@ namespace DocumentCapture.Core
     public interface IImageFilterSetting
         :ICloneable
     {
-        IImageFilter CreateFilter();
+        Mivolix.Imaging.Filter.IImageFilter CreateFilter();
 
         Guid TypeId { get; }
 
