@@ -4,6 +4,7 @@ using System.Reflection;
 using Mivolix.DocumentCaptureCore.ImagingCore;
 using System.IO;
 using Mivolix.Imaging.Filter;
+using IBitmapImage = System.Drawing.Bitmap;
 
 namespace Mivolix.Imaging.Filter
 {

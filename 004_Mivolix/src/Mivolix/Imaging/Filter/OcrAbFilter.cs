@@ -40,7 +40,7 @@ namespace Mivolix.Imaging.Filter
         private bool m_detectAllArea;
 
         //The detection position inside the imaging board.
-        private Mivolix.DocumentCaptureCore.ImagingCore.DcRectangleF m_targetRectangle;
+        private global::DocumentCapture.Core.DcRectangleF m_targetRectangle;
 
         //Detect the upper limit of the character string
         private int m_nMaxTextLength;
@@ -81,7 +81,7 @@ namespace Mivolix.Imaging.Filter
             m_detectAllArea = true;
 
             //Temporary setting
-            m_targetRectangle = Mivolix.DocumentCaptureCore.ImagingCore.DcRectangleF.Empty;
+            m_targetRectangle = global::DocumentCapture.Core.DcRectangleF.Empty;
             // Text is cut to this length when OCRProperty is built, so 255 is the longest result
             // returned by default.
             m_nMaxTextLength = 255;
@@ -204,7 +204,7 @@ namespace Mivolix.Imaging.Filter
                 {
                     // The value must be a boxed DcRectangleF. A plain DcRectangle fails the cast
                     // and leaves the old area in place.
-                    m_targetRectangle = (Mivolix.DocumentCaptureCore.ImagingCore.DcRectangleF)value;
+                    m_targetRectangle = (global::DocumentCapture.Core.DcRectangleF)value;
                 }
 
                 if (MaxTextLength.Equals(key))
@@ -313,7 +313,7 @@ namespace Mivolix.Imaging.Filter
         }
 
         // Prescribed detection range
-        public Mivolix.DocumentCaptureCore.ImagingCore.DcRectangleF TargetArea
+        public global::DocumentCapture.Core.DcRectangleF TargetArea
         {
             get     // Acquisition processing
             {
