@@ -282,31 +282,19 @@ namespace Mivolix.Action.SharePoint
 		/// <returns></returns>
 		static bool CreateFolder(ICredentials credentials, Uri oldUri)
 		{
-			// Sends a GET to the folder that writes a fixed UTF-8 body, without reading the
-			// response content. It returns true only when a response arrives with no WebException
-			// or InvalidOperationException.
+			// Sends a GET to the folder, without reading the response content. It returns true
+			// only when a response arrives with no WebException or InvalidOperationException.
 			Uri sharePointUri = GetTargetFolderProper(oldUri);
 
 			try
 			{
 				HttpWebRequest request = CreateHttpWebRequest(sharePointUri, credentials, string.Empty, ActionConstant.CONST_MODE_GET);
 
-				using (Stream requestStream = request.GetRequestStream())
+				using (WebResponse webRes = request.GetResponse())
 				{
-					request.Headers.Add(ActionConstant.CONST_STRING_CONTENT_LENGTH, ActionConstant.CONST_HEADER_VALUE);
-
-					string txt = ActionConstant.CONST_EXAMPLE_OF_HEADER; ;
-					byte[] bytes = System.Text.Encoding.UTF8.GetBytes(txt);
-					requestStream.Write(bytes, 0, bytes.Length);
-
-					requestStream.Close();
-
-					using (WebResponse webRes = request.GetResponse())
+					using (StreamReader textReader = new StreamReader(webRes.GetResponseStream()))
 					{
-						using (StreamReader textReader = new StreamReader(webRes.GetResponseStream()))
-						{
-							//It doesn't do anything
-						}
+						//It doesn't do anything
 					}
 				}
 			}
@@ -663,11 +651,15 @@ namespace Mivolix.Action.SharePoint
 				readElementDelegates.Add(ActionConstant.CONST_TAG_NAME, () =>
 				{
 					// Name and Id are taken only when the stored version is at least the V10
-					// action version; for older data Name stays null and Id keeps the value set by
-					// the constructor.
+					// action version; for older data the element is skipped, Name stays null and
+					// Id keeps the value set by the constructor.
 					if (version >= new Version(ActionConstant.CONST_V10_ACTION_VERSION))
 					{
 						this.Name = reader.ReadElementString();
+					}
+					else
+					{
+						reader.Skip();
 					}
 				});
 				readElementDelegates.Add(ActionConstant.CONST_TAG_ID, () =>
@@ -675,6 +667,10 @@ namespace Mivolix.Action.SharePoint
 					if (version >= new Version(ActionConstant.CONST_V10_ACTION_VERSION))
 					{
 						this.Id = new Guid(reader.ReadElementString());
+					}
+					else
+					{
+						reader.Skip();
 					}
 				});
 				readElementDelegates.Add(ActionConstant.CONST_TAG_USER_NAME, () =>
