@@ -132,9 +132,9 @@ namespace DcpServer
 			this.JobSeparationType = JobSeparationType.FixedPage;
             this.FolderName = new FolderNameSetting();
 
-            this.TargetOcrFontType = OcrFontType.A;
-            this.OcrTargetCharacter = OcrTargetCharacter.Numbers | OcrTargetCharacter.UppercaseAlphabet | OcrTargetCharacter.Symbol;  // all
-            this.TargetBarcodeType = BarcodeType.All;  // all
+            this.TargetOcrFontType = OcrFontType.OCRA;
+            this.OcrTargetCharacter = OcrTargetCharacter.Numeric | OcrTargetCharacter.CapitalAlphabet | OcrTargetCharacter.Symbol;  // all
+            this.TargetBarcodeType = BarcodeType.CODABAR | BarcodeType.CODE128 | BarcodeType.CODE39 | BarcodeType.UPC | BarcodeType.ITF | BarcodeType.QR | BarcodeType.PDF417;  // all
 		}
 
 

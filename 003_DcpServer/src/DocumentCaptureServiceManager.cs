@@ -129,7 +129,7 @@ namespace DcpServer {
 			try {
 				ipcChannel = new IpcServerChannel("JobConnnectorPort");
 
-				ChannelServices.RegisterChannel(ipcChannel,true);
+				ChannelServices.RegisterChannel(ipcChannel,false);
 			
 				RemotingConfiguration.RegisterWellKnownServiceType(typeof(JobConnector),
                                                           typeof(JobConnector).Name,

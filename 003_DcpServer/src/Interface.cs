@@ -534,9 +534,9 @@ namespace DcpServer
             UseDateTime = true;
             DateFormat = DocumentCapture.Core.DateFormat.YYYYMMDD;
             TimeFormat = DocumentCapture.Core.TimeFormat.HHMMSS;
-            BarcodeType = DocumentCapture.Core.BarcodeType.All;
+            BarcodeType = DocumentCapture.Core.BarcodeType.CODABAR | DocumentCapture.Core.BarcodeType.CODE128 | DocumentCapture.Core.BarcodeType.CODE39 | DocumentCapture.Core.BarcodeType.UPC | DocumentCapture.Core.BarcodeType.ITF | DocumentCapture.Core.BarcodeType.QR | DocumentCapture.Core.BarcodeType.PDF417;
             OcrFontType = DocumentCapture.Core.OcrFontType.OCRB;
-            OcrTargetCharacter = DocumentCapture.Core.OcrTargetCharacter.All;
+            OcrTargetCharacter = DocumentCapture.Core.OcrTargetCharacter.SmallAlphabet | DocumentCapture.Core.OcrTargetCharacter.CapitalAlphabet | DocumentCapture.Core.OcrTargetCharacter.Numeric | DocumentCapture.Core.OcrTargetCharacter.Symbol;
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace DcpServer
             {
                 ProjectInfo projectInfo = new ProjectInfo();
                 JobInfo jobInfo = this.ConvertJobInfo(projectInfo);
-                jobInfo.SaveSettings.NameSettings.TimeFormat = TimeFormat.HHMMss;
+                jobInfo.SaveSettings.NameSettings.TimeFormat = TimeFormat.HHMMSS;
                 jobInfo.SaveSettings.NameSettings.FileNameType = FileNameType.ScannerName;
                 return jobInfo;
             }

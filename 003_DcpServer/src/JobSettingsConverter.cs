@@ -149,42 +149,42 @@ namespace DcpServer
 
             // All values are stored as strings: booleans through bool.ToString, which gives
             // "False", and enum choices as their integer value.
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.MultiPageTiff,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.MultiTiff,
                                 "HasEmbedICCProfile", false.ToString());
 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.MultiPageTiff,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.MultiTiff,
                                                             "BWCompression",
                                                             src.Tiff_BWCompressionType.ToString());
 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.MultiPageTiff,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.MultiTiff,
                                                             "ColorCompression",
                                                             src.Tiff_ColorCompressionType.ToString());
 
             // Changed to use Intel byte order. 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.MultiPageTiff,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.MultiTiff,
                                                 "ByteOrder",
                                                 "18761");
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.MultiPageTiff,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.MultiTiff,
                                                 "Quality",
                                                 src.Tiff_JPEGQuality.ToString());
 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.SingleTiff,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.TIFF,
                                                             "HasEmbedICCProfile",
                                                             false.ToString());
 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.SingleTiff,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.TIFF,
                                                             "BWCompression",
                                                             src.Tiff_BWCompressionType.ToString());
 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.SingleTiff,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.TIFF,
                                                             "ColorCompression",
                                                             src.Tiff_ColorCompressionType.ToString());
 
             // Changed to use Intel byte order. 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.SingleTiff,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.TIFF,
                                                             "ByteOrder",
                                                             "18761");
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.SingleTiff,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.TIFF,
                                                             "Quality",
                                                             src.Tiff_JPEGQuality.ToString());
         }
@@ -196,50 +196,50 @@ namespace DcpServer
         private static void SetPdfSettings(DocumentCapture.Core.SaveSetting dest, DcpServer.SaveSetting src)
         {
             // Automatic rotation. 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "AutoRotate",
                                                             false.ToString());
 
             // Create All. 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "CreateAll",
                                                             src.PDF_CreateAll.ToString());
 
             // Create PDF/A. 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "IsPdfA",
                                                             src.PDF_CreatePDFA.ToString());
 
             // Prohibit edit. 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "IsDenyEdit",
                                                             (! src.PDF_AllowEdit).ToString());
 
             // The source holds permissions as Allow flags while the keys are Deny flags, so each
             // is negated: PDF_AllowPrint true stores "False" for IsDenyPrint.
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "IsDenyPrint",
                                                             (! src.PDF_AllowPrint).ToString());
 
             // Both passwords are passed through unchanged, with no check for null or empty.
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "OpenEncryptPassword",
                                                             src.PDF_OpenPassword);
 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "PrivilegesEncryptPassword",
                                                             src.PDF_AuthPassword);
             // Search. 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "HasSearchText",
                                                             false.ToString());
 
             // Paper Orientation. 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "PaperOrientation",
                                                             "0");
 
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "MarginUnit",
                                                             "0");
             // A compression value other than DCT or Flate is replaced with DCT, and the
@@ -251,12 +251,12 @@ namespace DcpServer
             }
 
             // PDF Compression Method
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "CompressionLevel",
                                                             src.PDF_CompressionType.ToString());
             
             // Max Page Number
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Pdf,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.PDF,
                                                             "MaxPageNumber",
                                                             src.PDF_MaxPageNumber.ToString());
         }
@@ -269,15 +269,15 @@ namespace DcpServer
         {
             // JPEG Quality
             src.JPEG_Quality = Math.Min(100, Math.Max(src.JPEG_Quality, 0));
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Jpeg,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.JPEG,
                                             "Quality",
                                             src.JPEG_Quality.ToString());
             // Progressive JPEG
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Jpeg,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.JPEG,
                                             "IsProgressive",
                                             false.ToString());
             // ICC profile.
-            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.Jpeg,
+            dest.FileFormatSettings.SetData(DocumentCapture.Core.SaveFormat.JPEG,
                                             "HasEmbedICCProfile",
                                             false.ToString());
         }

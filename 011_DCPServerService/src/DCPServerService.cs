@@ -240,7 +240,7 @@ namespace DCPServerService
 
         /// <summary>
         /// Walks the groups by index and makes one task for each notification whose schedule type
-        /// is Day, Week or Month; all other types get no task. The scheduler is created here but
+        /// is Daily, Weekly or Monthly; all other types get no task. The scheduler is created here but
         /// not started.
         /// </summary>
         private void CreateReportSchedular(Guid changedGroupId)
@@ -252,9 +252,9 @@ namespace DCPServerService
                 ScannerUserGroup item = UserGroupService.GetGroup(i);
                 foreach (NotificationInfo nInfo in item.Notifications)
                 {
-                    if (nInfo.Schedule.NotificationScheduleType == ScheduleType.Day ||
-                        nInfo.Schedule.NotificationScheduleType == ScheduleType.Week ||
-                        nInfo.Schedule.NotificationScheduleType == ScheduleType.Month 
+                    if (nInfo.Schedule.NotificationScheduleType == ScheduleType.Daily ||
+                        nInfo.Schedule.NotificationScheduleType == ScheduleType.Weekly ||
+                        nInfo.Schedule.NotificationScheduleType == ScheduleType.Monthly 
                         )
                     {
                         // A fresh ScheduleInfo that carries only the type, weekday, day and hour
@@ -516,7 +516,7 @@ namespace DCPServerService
 
         /// <summary>
         /// Sends each message to the report listener manager, tagged with the group's Id and with
-        /// the Reporting namespace's ReportType.Event, not this class's nested enum. A null
+        /// the Reporting namespace's ReportType.PeriodicallyReport, not this class's nested enum. A null
         /// listener or any failure, including null data, drops the message.
         /// </summary>
         class ReportLogger : IReportLogListener
@@ -535,7 +535,7 @@ namespace DCPServerService
                 {
                     if (reportListener != null)
                     {
-                        reportListener.Send(this.groupId, data.ToString(), DcpServer.Reporting.ReportType.Event);
+                        reportListener.Send(this.groupId, data.ToString(), DcpServer.Reporting.ReportType.PeriodicallyReport);
                     }
                 }
                 catch

@@ -19,7 +19,7 @@ namespace DCPServerService
                 if (string.IsNullOrEmpty(dcpsTempDir))
                 {
                     string strDcpsTempDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-                    strDcpsTempDir = Path.Combine(strDcpsTempDir, @"MIVOLIX\DCPS\Temp\");
+                    strDcpsTempDir = Path.Combine(strDcpsTempDir, @"Mivolix\DCPS\Temp\");
                     dcpsTempDir = strDcpsTempDir;
 
                     // A failed folder creation is ignored, and the path is returned anyway.

@@ -27,15 +27,15 @@ namespace DCPServerService.Reporting
                 // types are written back unchanged.
                 var data = GetGroupDateTime(task.Id);
                 // 보고서 생성할 때 UTC시간 중에 Second만 설정해서 대체하면 DST에 따라서는 시간이 이상하게 설정됨으로 항상 UTC 시간으로 보고서 스케쥴날짜 저장.
-                if (task.ScheduleType == ScheduleType.Month)
+                if (task.ScheduleType == ScheduleType.Monthly)
                 {
                     data.MonthlyLastScheduledDate = task.LastScheduledDateUtc.ToUniversalTime();
                 }
-                if (task.ScheduleType == ScheduleType.Week)
+                if (task.ScheduleType == ScheduleType.Weekly)
                 {
                     data.WeeklyLastScheduledDate = task.LastScheduledDateUtc.ToUniversalTime();
                 }
-                if (task.ScheduleType == ScheduleType.Day)
+                if (task.ScheduleType == ScheduleType.Daily)
                 {
                     data.DailyLastScheduledDate = task.LastScheduledDateUtc.ToUniversalTime();
                 }
@@ -91,11 +91,11 @@ namespace DCPServerService.Reporting
             var dateData = GetGroupDateTime(groupId);
             switch (si.NotificationScheduleType)
             {
-                case ScheduleType.Day:
+                case ScheduleType.Daily:
                     return GetDailyReportDate(initDate, dateData);
-                case ScheduleType.Week:
+                case ScheduleType.Weekly:
                     return GetWeeklyReportDate(si, initDate, dateData);
-                case ScheduleType.Month:
+                case ScheduleType.Monthly:
                     return GetMonthlyReportDate(si, initDate, dateData);
                 default:
                     return DateTime.UtcNow;//항상 현재 생성되는것으로 판단.

@@ -17,7 +17,7 @@ namespace Mivolix.DCPS.Mail
 		{
 			get
 			{
-				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MIVOLIX\\DCPS\\Services\\email.xml");
+				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Mivolix\\DCPS\\Services\\email.xml");
 			}
 		}
 	}
