@@ -130,9 +130,9 @@ namespace Mivolix.Action.Ftp
 				UsePassive = Boolean.Parse(reader.ReadElementString());
 			});
 			readFuncs.Add("Password", delegate() {
-				Password = reader.ReadElementString();
+				Password = XmlActionHelper.ReadCData(reader, "FtpAction$Password");
 			});
-			XmlActionHelper.Read(reader, readFuncs, "FTP");
+			XmlActionHelper.Read(reader, readFuncs, "FtpAction");
 		}
 
 		/// <summary>
@@ -492,10 +492,10 @@ namespace Mivolix.Action.Ftp
 			try {
 				FtpWebRequest webRequest = MakeFtpWebRequest(destUri, credentials, path);
 
-				// A file-size request is the probe; a non-empty reply counts as present, and a
+				// Listing the file's name is the probe; a non-empty reply counts as present, and a
 				// WebException, InvalidOperationException or NotSupportedException counts as
 				// absent.
-				webRequest.Method = WebRequestMethods.Ftp.GetFileSize;
+				webRequest.Method = WebRequestMethods.Ftp.ListDirectory;
 
 				using (FtpWebResponse webResponse = (FtpWebResponse)webRequest.GetResponse())
 				{

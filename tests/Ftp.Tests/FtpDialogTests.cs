@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows.Forms;
+using Mivolix.Action;
+using Mivolix.Action.Ftp;
+using Xunit;
+
+namespace Ftp.Tests
+{
+    /// <summary>
+    /// The dialogs as the host opens them through SettingUIFactory; shown modeless, so nothing waits
+    /// for a user. Needs a display (xvfb-run).
+    /// </summary>
+    public class FtpDialogTests : IClassFixture<FtpServer>
+    {
+        private readonly FtpServer server;
+
+        public FtpDialogTests(FtpServer server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void SettingDialog_ListsTheDestinations()
+        {
+            IActionSettingUI ui = new SettingUIFactory().Create(FtpDestinationTests.TypeId);
+            FtpActionImpl office = new FtpActionImpl { Name = "Office", DestinationUri = server.Uri };
+            ui.SetActions(new IAction[] { office });
+            using (Form form = (Form)ui)
+            {
+                form.Show();
+                ListBox list = (ListBox)form.Controls["listBox_actions"];
+                Assert.Equal("Office (" + server.Uri + ")", list.GetItemText(list.Items[0]));
+                Assert.Same(office, ui.GetActions()[0]);
+            }
+        }
+
+        [Fact]
+        public void DetailDialog_CheckReportsSuccessAgainstTheServer_FailureOnAClosedPort()
+        {
+            Assert.Equal("Information", Check(server.Uri));
+            Assert.Equal("Warning", Check(new Uri("ftp://127.0.0.1:" + FtpServer.FreePort() + "/")));
+        }
+
+        /// <summary>
+        /// Clicks Check in the runner dialog and returns the kind of the message box it shows, which
+        /// a timer reads and closes.
+        /// </summary>
+        private static string Check(Uri uri)
+        {
+            IActionRunnerUI ui = new SettingUIFactory().CreateRunnerUI(FtpDestinationTests.TypeId);
+            ui.SelectedAction = new FtpActionImpl { Name = "Office", DestinationUri = uri, UserName = "scan", Password = "secret" };
+            string alert = null;
+            using (Form form = (Form)ui)
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Form open in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                    {
+                        if (open.GetType().Name == "MessageBoxForm")
+                        {
+                            alert = open.GetType().GetField("alert_type", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open).ToString();
+                            open.Close();
+                        }
+                    }
+                };
+                form.Show();
+                timer.Start();
+                ((Button)form.Controls["button_check"]).PerformClick();
+            }
+            return alert;
+        }
+    }
+}
