@@ -14,6 +14,9 @@ if ! [ -f "$run/smtp.pid" ] || ! kill -0 "$(cat "$run/smtp.pid")" 2>/dev/null; t
     echo $! >"$run/smtp.pid"
 fi
 
+# Printer: CUPS with cups-pdf queues.
+bash stubs/cups-setup.sh
+
 # The service: DCPServerService.exe from bin/, with its .config beside it.
 if ! [ -f "$run/dcps.lock" ] || ! kill -0 "$(cat "$run/dcps.lock")" 2>/dev/null; then
     rm -f "$run/dcps.lock"

@@ -129,6 +129,13 @@ namespace Mivolix.DocumentCapture.Action.Print
             {
                 // do nothing.
             }
+            catch (NotImplementedException)
+            {
+                // No WMI (Mono): the CUPS queues' make-and-model stand for the driver names, and
+                // the lookup above is made again on them.
+                this.printerDriverDict = GetCupsDriverNames();
+                return this.IsMivolixDriver(printerName);
+            }
 
             // Reached for unknown printers and when WMI fails, so such printers are left out of
             // the list.
@@ -166,6 +173,46 @@ namespace Mivolix.DocumentCapture.Action.Print
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// One CUPS destination (cups_dest_t), as cupsGetDests returns them.
+        /// </summary>
+        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
+        private struct CupsDest
+        {
+            public System.IntPtr Name;
+            public System.IntPtr Instance;
+            public int IsDefault;
+            public int NumOptions;
+            public System.IntPtr Options;
+        }
+
+        [System.Runtime.InteropServices.DllImport("libcups", EntryPoint = "cupsGetDests")]
+        private static extern int CupsGetDests(out System.IntPtr dests);
+
+        [System.Runtime.InteropServices.DllImport("libcups", EntryPoint = "cupsGetOption")]
+        private static extern System.IntPtr CupsGetOption(string name, int numOptions, System.IntPtr options);
+
+        [System.Runtime.InteropServices.DllImport("libcups", EntryPoint = "cupsFreeDests")]
+        private static extern void CupsFreeDests(int numDests, System.IntPtr dests);
+
+        /// <summary>
+        /// プリンタ名と、CUPSのmake-and-model(ドライバ名に当たる)のDictionaryを返す.
+        /// </summary>
+        private static Dictionary<string, string> GetCupsDriverNames()
+        {
+            Dictionary<string, string> result = new Dictionary<string, string>();
+            System.IntPtr dests;
+            int count = CupsGetDests(out dests);
+            for (int i = 0; i < count; i++)
+            {
+                CupsDest dest = (CupsDest)System.Runtime.InteropServices.Marshal.PtrToStructure(new System.IntPtr(dests.ToInt64() + i * System.Runtime.InteropServices.Marshal.SizeOf(typeof(CupsDest))), typeof(CupsDest));
+                // A queue without a make-and-model gets an empty driver name.
+                result[System.Runtime.InteropServices.Marshal.PtrToStringAnsi(dest.Name)] = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(CupsGetOption("printer-make-and-model", dest.NumOptions, dest.Options)) ?? string.Empty;
+            }
+            CupsFreeDests(count, dests);
+            return result;
         }
 
         /// <summary>
@@ -226,7 +273,14 @@ namespace Mivolix.DocumentCapture.Action.Print
 
             // Must come before InstalledPrinters, which depends on the spooler; if the wait gives
             // up, the scan still goes ahead.
-            this.WaitUntilLocalPrintServerIsReady();
+            try
+            {
+                this.WaitUntilLocalPrintServerIsReady();
+            }
+            catch (DllNotFoundException)
+            {
+                // No winspool (Mono): CUPS answers InstalledPrinters without a wait.
+            }
             System.Drawing.Printing.PrinterSettings.StringCollection strsPrinter = System.Drawing.Printing.PrinterSettings.InstalledPrinters;
             foreach (string name in strsPrinter)
             {

@@ -1204,13 +1204,25 @@ namespace Mivolix.Action.Print
                     
                     if (pDeviceMode != IntPtr.Zero)
                     {
-                        IntPtr pMem = UnsafeNativeMethods.GlobalLock(pDeviceMode);
-                        
-                        Marshal.Copy(DeviceRawData, 0, pMem, DeviceRawData.Length);
-                        
-                        UnsafeNativeMethods.GlobalUnlock(pDeviceMode);
-                        
-                        printDocument.PrinterSettings.SetHdevmode(pDeviceMode);
+                        try
+                        {
+                            IntPtr pMem = UnsafeNativeMethods.GlobalLock(pDeviceMode);
+
+                            Marshal.Copy(DeviceRawData, 0, pMem, DeviceRawData.Length);
+
+                            UnsafeNativeMethods.GlobalUnlock(pDeviceMode);
+
+                            printDocument.PrinterSettings.SetHdevmode(pDeviceMode);
+                        }
+                        catch (TypeLoadException)
+                        {
+                            // No kernel32 Global* functions (Mono): the stored driver bytes are
+                            // left out, and the settings of this action still apply below.
+                        }
+                        catch (NotImplementedException)
+                        {
+                            // No SetHdevmode (Mono): as above.
+                        }
 
                         // The block is released once SetHdevmode has read it.
                         Marshal.FreeHGlobal(pDeviceMode);
@@ -1326,18 +1338,24 @@ namespace Mivolix.Action.Print
             // duplex setting
             if (UseDuplex)
             {
-                // Duplex is only switched on here; when UseDuplex is false, the driver's current
-                // setting stays until SetDuplexSettings sets simplex.
+                // Duplex uses the same vertical value that SetDuplexSettings writes.
                 printDocument.PrinterSettings.Duplex = Duplex.Vertical;
             }
-            // Color is always set explicitly, to true unless black-and-white output is requested.
+            else if (printDocument.PrinterSettings.CanDuplex)
+            {
+                // As SetDuplexSettings does in the DEVMODE, simplex is set on a printer that can
+                // duplex, for where no DEVMODE can be patched (Mono).
+                printDocument.PrinterSettings.Duplex = Duplex.Simplex;
+            }
+            // Color is always set explicitly, to true unless black-and-white output is requested,
+            // on the page settings that the document prints with.
             if (!UseBW)
             {
-                printDocument.PrinterSettings.DefaultPageSettings.Color = true;
+                printDocument.DefaultPageSettings.Color = true;
             }
             else
             {
-                printDocument.PrinterSettings.DefaultPageSettings.Color = false;
+                printDocument.DefaultPageSettings.Color = false;
             }
 
             // Paper is chosen last, after the printer and its duplex and color settings are in
