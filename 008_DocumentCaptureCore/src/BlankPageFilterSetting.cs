@@ -34,6 +34,10 @@ namespace DocumentCapture.Core
           }
         }
 
+        /// <summary>
+        /// When false, the job runner's separation pass skips pages marked as duplex back sides.
+        /// </summary>
+        public bool ApplyBacksideOfDuplex { get; set; }
 
         /// <summary>
         /// 白紙ページフィルターを作成します。

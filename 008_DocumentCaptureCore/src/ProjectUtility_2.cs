@@ -10,6 +10,8 @@ using System;
 using System.Globalization;
 using System.Threading;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DocumentCapture")]
+
 
 namespace DocumentCapture.Core
 {

@@ -9,6 +9,8 @@ using System.Security.Permissions;
 using System.Security.Principal;
 using System.Collections.Generic;
 using JobCore;
+using DocumentCapture;
+using DocumentCapture.Core;
 
 namespace DocumentCaptureCore
 {

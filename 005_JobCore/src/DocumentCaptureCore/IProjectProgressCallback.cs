@@ -4,6 +4,7 @@
  */
 using System.ComponentModel;
 using JobCore;
+using DocumentCapture;
 
 namespace DocumentCaptureCore
 {

@@ -11,13 +11,17 @@ using System;
 using System.Collections.Generic;
 using Mivolix.Imaging;
 using Mivolix.Imaging.Filter;
+using IImageFilter = Mivolix.Imaging.Filter.IImageFilter;
 using System.IO;
 using System.Diagnostics;
 using JobCore;
+using DocumentCapture;
+using DocumentCapture.Core;
+using ProjectUtility = DocumentCapture.ProjectUtility;
 using Mivolix.Imaging.IO;
 using System.ComponentModel;
 using Mivolix.Action;
-using JobCore.Scanner;
+using DocumentCapture.Scanner;
 namespace DocumentCaptureCore
 {
     /// <summary>
@@ -186,8 +190,8 @@ namespace DocumentCaptureCore
                             SetBlankPage(imageDB2, skipLevelCandidate);
                         }
 
-                        // The count returned by ProcessDualFileStream comes from the first
-                        // stream's saved files only.
+                        // The count returned by ProcessDualFileStream covers the saved files
+                        // of both streams.
                         code = GetResultCode(ProcessDualFileStream(device, projectInfo, progressCallback, fileNameRequiredDelegate, imageDB1, imageDB2));
                     }
                 }
@@ -406,8 +410,8 @@ namespace DocumentCaptureCore
         /// <summary>
         /// Both job separations finish before anything is saved, so a cancel in either stream
         /// throws OperationCanceledException before any file is written. The second stream is saved
-        /// with stream number 1. Targets come only from the first DoSave, so the action input, the
-        /// files deleted and the returned count all refer to the first stream.
+        /// with stream number 1. The targets of both DoSave calls, first stream first, are the
+        /// action input, the files deleted and the returned count.
         /// </summary>
         private static int ProcessDualFileStream(
             DeviceInfo device,
@@ -457,9 +461,10 @@ namespace DocumentCaptureCore
             // Stream numbers 0 and 1 give each stream its own save registry name through
             // MakeSaveRegistryName.
             encodeManager = DoSave(device.ModelId, pi.Id, pi.ScanProfile.SaveSettings, preProcessHandler, imageDb1, fileNameRequiredDelegate, 0);
-            DoSave(device.ModelId, pi.Id, pi.ScanProfile.SaveSettings2, preProcessHandler, imageDb2, fileNameRequiredDelegate, 1);
+            FileEncodeManager encodeManager2 = DoSave(device.ModelId, pi.Id, pi.ScanProfile.SaveSettings2, preProcessHandler, imageDb2, fileNameRequiredDelegate, 1);
 
             List<TargetFileInfo> targets = CreateTargetFileInfo(encodeManager, pi.ScanProfile.SaveSettings);
+            targets.AddRange(CreateTargetFileInfo(encodeManager2, pi.ScanProfile.SaveSettings2));
 
             // Action
             ProgressChangedEventHandler actionHandler = null;
@@ -768,7 +773,7 @@ namespace DocumentCaptureCore
         }
 
         /// <summary>
-        /// Custom gives TargetFolder, MyDocuments gives the Personal folder, and any other index
+        /// Custom gives TargetFolder, Documents gives the Personal folder, and any other index
         /// gives My Pictures. After ProjectStorage has set Custom, this returns the temp directory.
         /// </summary>
         private static string GetSaveFolderPath(ProjectInfo pi)
@@ -778,7 +783,7 @@ namespace DocumentCaptureCore
             {
                 saveFolderPath = pi.ScanProfile.SaveSettings.TargetFolder;
             }
-            else if (pi.ScanProfile.SaveSettings.TargetFolderIndex == TargetFolderIndex.MyDocuments)
+            else if (pi.ScanProfile.SaveSettings.TargetFolderIndex == TargetFolderIndex.Documents)
             {
                 saveFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }
@@ -873,7 +878,7 @@ namespace DocumentCaptureCore
         /// temp root.
         /// </summary>
         public string RunnerTempDir { get; set; }
-        public DeviceRunner.ScanStatus ScanStatus { get; set; }
+        public DeviceRunner.ScanStatus ScanStatus { get; set; } = new DeviceRunner.ScanStatus();
 
         /// <summary>
         /// Deletes RunnerTempDir and everything in it when the path is non-empty, exists and

@@ -6,6 +6,8 @@
  * callers to set.
  */
 using System;
+using DocumentCapture;
+using DocumentCapture.Core;
 
 namespace JobCore
 {

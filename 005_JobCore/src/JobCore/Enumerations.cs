@@ -6,6 +6,7 @@ using System;
 
 namespace JobCore
 {
+#if JOBCORE_OWN_ENUMS // built from DocumentCaptureCore.FileNameCreationMode (016) and DocumentCapture.Core (008)
     public enum FileNameCreationMode
     {
         /// <summary>
@@ -69,6 +70,7 @@ namespace JobCore
         /// </summary>
         ADF_Stiching
     };
+#endif
 
     /// <summary>
     /// カスタムのダイアログ用の戻り値
@@ -82,6 +84,7 @@ namespace JobCore
         OK
     }
 
+#if JOBCORE_OWN_ENUMS // built from DocumentCapture.Core (008)
     #region ビットフラグ
     /// <summary>
     /// Values combine bitwise; for example, CODE39 | QR is 0x24, and None (0) selects no type.
@@ -129,4 +132,5 @@ namespace JobCore
 
         High
     }
+#endif
 }

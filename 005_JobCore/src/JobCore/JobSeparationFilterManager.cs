@@ -7,11 +7,14 @@
  * had none.
  */
 using Mivolix.Imaging.Filter;
+using IImageFilter = Mivolix.Imaging.Filter.IImageFilter;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
+using DocumentCapture;
+using DocumentCapture.Core;
 
 namespace JobCore {
 	public class JobSeparationFilterManager {

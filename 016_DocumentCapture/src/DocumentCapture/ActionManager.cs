@@ -13,9 +13,11 @@ using System.IO;
 using System.Reflection;
 
 using Mivolix.Action;
+using DocumentCapture.Core;
 
 namespace DocumentCapture
 {
+#if DC_OWN_ACTIONPROJECT // built from DocumentCapture.Core (008), which 003 also reads
 	/// <summary>
 	/// The constructor taking an IAction copies its Name, its Id into Uid and its TypeId, and
 	/// leaves the int Id and SettingBaseLocation at their defaults.
@@ -66,6 +68,7 @@ namespace DocumentCapture
 			this.TypeId = action.TypeId;
 		}
 	}
+#endif
 	/// <summary>
 	/// アクションファイルの情報を管理するクラス
 	/// </summary>

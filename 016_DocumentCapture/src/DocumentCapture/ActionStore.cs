@@ -13,6 +13,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Globalization;
 using Mivolix.Action;
+using DocumentCapture.Core;
 
 namespace DocumentCapture
 {

@@ -19,6 +19,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Diagnostics;
 using DocumentCaptureCore;
+using DocumentCapture.Core;
 
 namespace DocumentCapture
 {
@@ -439,7 +440,7 @@ namespace DocumentCapture
                 // at its end, so the clashing name gains an extra number while the main counter
                 // stays fixed.
                 FileNamingScheme namingScheme2 = new FileNamingScheme(NamingScheme);
-                FixedStringCharacterNamingItem separator = new FixedStringCharacterNamingItem("_", false);
+                FixedStringCharacterNamingItem separator = new FixedStringCharacterNamingItem("_", false, false);
                 namingScheme2.Add(separator);
                 namingScheme2.Add(fixCounter);
 
@@ -881,14 +882,14 @@ namespace DocumentCapture
                     // Texts are stored under the page's run position (restPages) before it is
                     // incremented, so the first page of a run is position 0; only string values
                     // are copied.
-                    UpdateKey(fgn, fileIndex, restPages, "Folder.Barcode" + i.ToString("D2") + ".Text");
+                    UpdateKey(fgn, fileIndex, restPages, "Folder.Barcode." + i.ToString("D2") + ".Text");
                 }
                 UpdateKey(fgn, fileIndex, restPages, "Folder.Barcode.Text");
                 UpdateKey(fgn, fileIndex, restPages, "Folder.OCR.Text");
 
                 for (int i = 0; i < 4; i++)
                 {
-                    UpdateKey(fgn, fileIndex, restPages, "File.Barcode" + i.ToString("D2") + ".Text");
+                    UpdateKey(fgn, fileIndex, restPages, "File.Barcode." + i.ToString("D2") + ".Text");
                 }
                 UpdateKey(fgn, fileIndex, restPages, "File.Barcode.Text");
                 UpdateKey(fgn, fileIndex, restPages, "File.OCR.Text");

@@ -18,6 +18,8 @@ namespace DocumentCapture
         float GetResolutionY(int imageIndex);
         
         void SetImageProperty(int index, string keyword, object value);
+
+        object GetImageProperty(int index, string keyword);
         
         void ClearAllImageProperties();
 

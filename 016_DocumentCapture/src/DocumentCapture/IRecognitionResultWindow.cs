@@ -5,9 +5,10 @@
 namespace DocumentCapture
 {
     using System.Windows.Forms;
+    using DocumentCapture.Core;
 
     public interface IRecognitionResultWindow
     {
-        DialogResult ShowConfirmation(IImageFilterSetting setting, IImageDatabase database, bool isSeparator);
+        JobCore.CustomDialogResult ShowConfirmation(IImageFilterSetting setting, IImageDatabase database, bool isSeparator);
     }
 }

@@ -689,7 +689,7 @@ namespace DocumentCapture
 		{
 			if (index >= 0 && index < images.Count)
 			{
-				return images[index].ImageInfo.DpiX;
+				return images[index].ImageInfo.DpiY;
 			}
 			else
 			{
@@ -701,7 +701,7 @@ namespace DocumentCapture
 		{
 			if (index >= 0 && index < images.Count)
 			{
-				return images[index].ImageInfo.DpiY;
+				return images[index].ImageInfo.DpiX;
 			}
 			else
 			{

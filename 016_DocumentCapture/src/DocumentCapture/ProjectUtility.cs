@@ -16,6 +16,8 @@ using System.Globalization;
 using System.Drawing.Imaging;
 using System.Security.Permissions;
 using System.Security;
+using DocumentCapture.Core;
+using JobCore;
 
 namespace DocumentCapture
 {

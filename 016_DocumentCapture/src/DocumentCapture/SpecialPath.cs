@@ -10,6 +10,8 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Globalization;
+using DocumentCapture.Core;
+using JobCore;
 
 namespace DocumentCapture
 {
@@ -185,12 +187,40 @@ namespace DocumentCapture
         }
 
         /// <summary>
+        /// The scan server's temp folder under the common application data folder, the same one
+        /// the service empties at start; the job runner keeps its per-process folders there.
+        /// Created on first use, and a failed creation is ignored.
+        /// </summary>
+        public static string DcpsTempDir
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(dcpsTempDir))
+                {
+                    dcpsTempDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"MIVOLIX\DCPS\Temp\");
+                    try
+                    {
+                        if (!Directory.Exists(dcpsTempDir))
+                        {
+                            Directory.CreateDirectory(dcpsTempDir);
+                        }
+                    }
+                    catch
+                    {
+                    }
+                }
+                return dcpsTempDir;
+            }
+        }
+
+        /// <summary>
         /// The getters fill these once and never reset them, so a folder deleted later is not
         /// recreated by its getter.
         /// </summary>
         private static string programCommonDir = string.Empty;
         private static string documentCaptureDataFolder = string.Empty;
         private static string eventManagerDataFolder = string.Empty;
+        private static string dcpsTempDir = string.Empty;
 
         /// <summary>
         /// DocumentCaptureで使われているフォルダーへのパスを取得します。

@@ -123,7 +123,7 @@ namespace DocumentCaptureCore
 			try
 			{
 				servChannel = new IpcServerChannel(JobChannel.ChennelName + "_" + portName);
-				ChannelServices.RegisterChannel(servChannel, true);
+				ChannelServices.RegisterChannel(servChannel, false);
 				// Registered as a singleton under ClassName, so every client of this port shares
 				// one instance.
 				RemotingConfiguration.RegisterWellKnownServiceType(typeof(JobChannel), JobChannel.ClassName, WellKnownObjectMode.Singleton);
@@ -149,7 +149,7 @@ namespace DocumentCaptureCore
 				if (appRootServer == null)
 				{
 					appRootServer = new IpcServerChannel(JobChannel.ChennelName + "_" + portName);
-					ChannelServices.RegisterChannel(appRootServer, true);
+					ChannelServices.RegisterChannel(appRootServer, false);
 					RemotingConfiguration.RegisterWellKnownServiceType(typeof(JobChannel), JobChannel.ClassName, WellKnownObjectMode.Singleton);
 					LifetimeServices.LeaseTime = TimeSpan.Zero;
 					LifetimeServices.RenewOnCallTime = TimeSpan.Zero;
@@ -208,16 +208,19 @@ namespace DocumentCaptureCore
 		IpcClientChannel clientChannel;
 
 		/// <summary>
-		/// Registers an IPC client channel, maps JobChannel to the server URL for portName and
-		/// reads IsRunning from the remote singleton; any failure, including no server listening,
-		/// gives false.
+		/// Registers an IPC client channel on the first call, maps JobChannel to the server URL for
+		/// portName and reads IsRunning from the remote singleton; any failure, including no server
+		/// listening, gives false.
 		/// </summary>
 		public bool TryConnect(string portName)
 		{
 			try
 			{
-				clientChannel = new IpcClientChannel();
-				ChannelServices.RegisterChannel(clientChannel, true);
+				if (clientChannel == null)
+				{
+					clientChannel = new IpcClientChannel();
+					ChannelServices.RegisterChannel(clientChannel, false);
+				}
 
 				WellKnownClientTypeEntry entry = RemotingConfiguration.IsWellKnownClientType(typeof(JobChannel));
 				// The client mapping is added only when none exists yet, so a later call with a

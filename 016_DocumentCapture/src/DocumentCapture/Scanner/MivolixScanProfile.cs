@@ -10,6 +10,7 @@
  */
 using System;
 using DocumentCapture;
+using DocumentCapture.Core;
 
 namespace DocumentCapture.Scanner
 {
@@ -173,6 +174,23 @@ namespace DocumentCapture.Scanner
                 // and BlankPageSkipLevel exactly as they are.
                 UpdateDefaultBlankPageSkipLevel(iniDocument, bOn);
             }
+        }
+
+        /// <summary>
+        /// Reads the profile's blank page skip level as a detection level: the stored 0 that
+        /// UpdateDefaultBlankPageSkipLevel writes, or a missing key, gives Low, 1 gives Middle and
+        /// anything higher gives High.
+        /// </summary>
+        /// <param name="iniDocument">IniDocoment</param>
+        /// <returns>白紙検知レベル</returns>
+        public static BlankPageDetectionLevel GetBlankPageSkipLevel(IniDocument iniDocument)
+        {
+            int level = iniDocument.GetValueAsInt(ScanSettingsKey, "BlankPageSkipLevel", 0);
+            if (level <= 0)
+            {
+                return BlankPageDetectionLevel.Low;
+            }
+            return (level == 1) ? BlankPageDetectionLevel.Middle : BlankPageDetectionLevel.High;
         }
 
         /// <summary>

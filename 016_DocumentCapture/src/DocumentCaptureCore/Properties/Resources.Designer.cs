@@ -123,7 +123,7 @@ namespace DocumentCaptureCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document Capture Pro.
+        ///   Looks up a localized string similar to Document Capture.
         /// </summary>
         internal static string String_AppName {
             get {
