@@ -144,10 +144,10 @@ namespace DcpServer {
 		{
 			try
 			{
-				administratorInfo = ReadAdministratorSettings();
+				AdministratorInfo = ReadAdministratorSettings();
 			}
 			catch {
-				administratorInfo = CreateDefaultAdminSettings();
+				AdministratorInfo = CreateDefaultAdminSettings();
 			}
 			
 		}

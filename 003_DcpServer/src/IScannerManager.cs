@@ -89,6 +89,7 @@ namespace DcpServer
         /// Save the information about scanner.
         /// </summary>
         /// <param name="scannerInfo">Information about scanner.</param>
+        [FaultContract(typeof(int))]
         [OperationContract]
         void Save(ScannerInfo scannerInfo);
     }

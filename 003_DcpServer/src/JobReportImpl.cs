@@ -257,7 +257,7 @@ namespace DcpServer
                 // The success or error lines follow EntryType rather than the qualifier, so the
                 // body's status is decided separately from the title.
                 sb.AppendLine(Properties.Resources.String_JobError);
-                string errorMessage = entry.GetProperty("ErrorMessage");
+                string errorMessage = entry.GetProperty("Error");
                 // A missing message is turned into an empty string, so the reason line ends with
                 // just its label.
                 if (String.IsNullOrEmpty(errorMessage))

@@ -58,7 +58,6 @@ namespace DcpServer
             return DocumentCaptureServiceManager.Instance.ScannerManager.Connect(scannerInfo);
         }
 
-        [FaultContract(typeof(FaultException<int>))]
         public void Save(ScannerInfo scannerInfo)
         {
             DocumentCaptureServiceManager.Instance.ScannerManager.Save(scannerInfo);

@@ -433,7 +433,7 @@ namespace DcpServer.Reporting
                 // Linear scan: indexFrom is the first entry at or after fromDate and indexTo the
                 // last entry at or before toDate, both inclusive. E.g. with entries at 10:00,
                 // 11:00 and 12:00, fromDate 10:30 and toDate 11:30, indexFrom is 1. The 12:00
-                // entry is the first past toDate, so indexTo is max(1, 1) = 1 and only the 11:00
+                // entry is the first past toDate, so indexTo is 1 and only the 11:00
                 // entry is counted.
                 int i = 0;
                 for (; i < this.logData.Count; i++)
@@ -456,14 +456,14 @@ namespace DcpServer.Reporting
                 {
                     if (toDate < logData[i].LogDate)
                     {
-                        // Math.Max keeps the range from ending before indexFrom, so the entry at
-                        // indexFrom is always counted.
-                        indexTo = Math.Max(indexFrom, i - 1);
+                        // When the entry at indexFrom is already past toDate, indexTo falls
+                        // below indexFrom and nothing is counted.
+                        indexTo = i - 1;
                         break;
                     }
                 }
                 // No entry lies after toDate, so the window runs to the last entry.
-                if (indexTo == -1)
+                if (i == this.logData.Count)
                 {
                     indexTo = Math.Max(indexFrom, this.logData.Count - 1);
                 }

@@ -1,0 +1,259 @@
+/*
+ * Mail, user groups and reports, tried as a user of the running service would: SMTP settings
+ * point at the test's own SMTP server (Smtp), groups with addresses and monitored scanners are
+ * created through the user group service, and each job is seen by the mail it delivers.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using DcpServer;
+using Mivolix.Action;
+using Xunit;
+
+namespace Mail.Tests
+{
+    public class MailTests : IClassFixture<Smtp>
+    {
+        private readonly Smtp smtp;
+        private readonly IScannerUserGroupManager groups = Smtp.Open<IScannerUserGroupManager>("UserGroupManager");
+        private readonly IScannerManager scanners = Smtp.Open<IScannerManager>("ScannerManager");
+
+        public MailTests(Smtp smtp)
+        {
+            this.smtp = smtp;
+        }
+
+        private ScannerUserGroup SaveGroup(Guid[] monitored, params NotificationInfo[] notifications)
+        {
+            ScannerUserGroup group = groups.CreateGroupSettings();
+            group.Name = "mailtest-" + group.Id.ToString("N");
+            group.EmailAddress = group.Id.ToString("N") + "@localhost; ";
+            group.MonitoredScanner = monitored;
+            group.Notifications = notifications;
+            groups.SaveGroupSettings(group);
+            return group;
+        }
+
+        private static NotificationInfo Notify(ScheduleType schedule, params int[] types)
+        {
+            NotificationInfo notification = new NotificationInfo { NotificationTypes = types };
+            notification.Schedule.NotificationScheduleType = schedule;
+            notification.Schedule.DayOfWeek = DateTime.Now.DayOfWeek;
+            notification.Schedule.Hour = 0;
+            return notification;
+        }
+
+        private static string Address(ScannerUserGroup group)
+        {
+            return group.Id.ToString("N") + "@localhost";
+        }
+
+        private ScannerUserGroup Listed(Guid id)
+        {
+            return Enumerable.Range(0, groups.GetGroupCount()).Select(groups.GetGroupSettings).Single(g => g.Id == id);
+        }
+
+        [Fact]
+        public void ServiceSettingsAreKept()
+        {
+            Assert.Equal(smtp.Port, smtp.Service.GetEmailSettings().SmtpPort);
+
+            AdministratorInfo old = smtp.Service.GetAdministratorInfo();
+            smtp.Service.SetAdministratorInfo(new AdministratorInfo { EmailAddress = "admin@localhost", RemoteLoginIpAddresses = "127.0.0.1" });
+            try
+            {
+                Assert.Equal("admin@localhost", smtp.Service.GetAdministratorInfo().EmailAddress);
+            }
+            finally
+            {
+                smtp.Service.SetAdministratorInfo(old);
+            }
+        }
+
+        [Fact]
+        public void SendEmailArrives()
+        {
+            string to = Guid.NewGuid().ToString("N") + "@localhost";
+            smtp.Service.SendEmail(new[] { " " + to + " ", "copy-" + to }, "Hello " + to, "line one\\nline two");
+
+            string mail = smtp.To(to).Single();
+            Assert.Contains("Subject: Hello " + to, mail);
+            Assert.Contains("copy-" + to, mail);
+            Assert.Contains("line one\nline two", mail.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void GroupsAreCreatedListedSavedAndRemoved()
+        {
+            int count = groups.GetGroupCount();
+            ScannerUserGroup first = SaveGroup(new Guid[0], Notify(ScheduleType.OnEvent, 2));
+            ScannerUserGroup second = SaveGroup(new[] { Guid.NewGuid() }, Notify(ScheduleType.OnEvent, 3));
+            try
+            {
+                Assert.Equal(count + 2, groups.GetGroupCount());
+                Assert.Equal(second.MonitoredScanner, Listed(second.Id).MonitoredScanner);
+
+                first.EmailAddress = "changed@localhost";
+                groups.SaveGroupSettings(first);
+                Assert.Equal(count + 2, groups.GetGroupCount());
+                Assert.Equal("changed@localhost", Listed(first.Id).EmailAddress);
+
+                ScannerUserGroup sameName = groups.CreateGroupSettings();
+                sameName.Name = first.Name;
+                Assert.Equal("SameNameItem", Assert.Throws<FaultException>(() => groups.SaveGroupSettings(sameName)).Code.Name);
+                Assert.Equal(count + 2, groups.GetGroupCount());
+            }
+            finally
+            {
+                groups.RemoveGroupSettings(first.Id);
+                groups.RemoveGroupSettings(second.Id);
+            }
+            Assert.Equal(count, groups.GetGroupCount());
+        }
+
+        private ScannerInfo SaveScanner()
+        {
+            ScannerInfo scanner = scanners.Create();
+            scanner.Name = "mailtest-" + scanner.Id.ToString("N").Substring(0, 8);
+            scanner.Address = "127.0.0.1";
+            scanner.DriverName = scanners.GetInstalledDriver()[0];
+            scanner.Capbility = new ScannerCapability();
+            scanners.Save(scanner);
+            return scanner;
+        }
+
+        [Fact]
+        public void JobReportGoesToTheGroupsMonitoringTheScanner()
+        {
+            IJobManager jobs = Smtp.Open<IJobManager>("JobManager");
+            ScannerInfo scanner = SaveScanner();
+            ScannerUserGroup monitoring = SaveGroup(new[] { scanner.Id }, Notify(ScheduleType.OnEvent, 1, 2, 3));
+            ScannerUserGroup other = SaveGroup(new[] { Guid.NewGuid() }, Notify(ScheduleType.OnEvent, 1, 2, 3));
+            try
+            {
+                JobInfo job = jobs.CreateJob(scanner.Id);
+                job.Name = "mailjob";
+                jobs.SaveJob(scanner.Id, job);
+                Assert.Equal(0, jobs.ExecuteJob(scanner.Id, job.Id, scanner.Address, string.Empty));
+
+                // The end of the job as the runner reports it, for the ticket the service logged
+                // when it published the job (whichever end entry comes first makes the report).
+                string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Mivolix\DCPS\Scanners", scanner.Id.ToString(), @"Logs\scanner.log");
+                Guid ticket = new Guid(File.ReadAllLines(log).Last(l => l.Contains("\t32769\t")).Split('\t')[6]);
+                DCPSEventLogEntry end = new DCPSEventLogEntry(DcpEventLogEntryType.Information, "Scanner", 32772, scanner.Address, scanner.Id, job.Id, ticket, string.Empty);
+                end.SetProperty("ScanPages", "2");
+                end.SetProperty("ConsumableCount1", "1000");
+                end.SetProperty("ConsumableLimit1", "1000");
+                smtp.Service.OnScanEnd(scanner.Id, ticket);
+                smtp.Service.WriteLogEntry(end, false);
+
+                // The job report, and the consumable warning since the count reached its limit.
+                List<string> mails = smtp.To(Address(monitoring), 2);
+                Assert.Equal(2, mails.Count);
+                string report = mails.Single(m => m.Contains("mailjob"));
+                Assert.Contains(scanner.Name, report);
+                Assert.Contains("1000 / 1000", mails.Single(m => m != report));
+                Assert.Empty(smtp.To(Address(other), 1, 2));
+                jobs.DeleteJob(scanner.Id, job.Id);
+            }
+            finally
+            {
+                groups.RemoveGroupSettings(monitoring.Id);
+                groups.RemoveGroupSettings(other.Id);
+                scanners.Remove(scanner);
+            }
+        }
+
+        [Fact]
+        public void PeriodicReportsAreMailedWhenDue()
+        {
+            // A job of today, after the period of the report.
+            ScannerInfo scanner = SaveScanner();
+            smtp.Service.WriteLogEntry(new DCPSEventLogEntry(DcpEventLogEntryType.Information, "Scanner", 32772, scanner.Address, scanner.Id, Guid.NewGuid(), Guid.NewGuid(), string.Empty), false);
+
+            // A group saved now has its last daily report a day back and its last weekly report,
+            // on today's weekday, a week back; at hour 0 both periods are due at the next tick.
+            ScannerUserGroup group = SaveGroup(new[] { scanner.Id }, Notify(ScheduleType.Daily, 4, 5, 6), Notify(ScheduleType.Weekly, 6));
+            try
+            {
+                List<string> reports = smtp.To(Address(group), 2, 30);
+                Assert.Equal(2, reports.Count);
+                string daily = reports.Single(m => m.Contains("Subject: Daily Scan Report"));
+                Assert.Contains("Subject: Weekly Scan Report", reports.Single(m => m != daily));
+                Assert.Contains("Scanner name " + scanner.Name, daily);
+                Assert.Contains("Number of jobs that succeeded 0", daily);
+            }
+            finally
+            {
+                groups.RemoveGroupSettings(group.Id);
+                scanners.Remove(scanner);
+            }
+        }
+
+        [Fact]
+        public void DiskWarningIsMailedOnceADay()
+        {
+            ScannerUserGroup group = SaveGroup(new Guid[0], Notify(ScheduleType.OnEvent, 0));
+            try
+            {
+                // In this process FreeDiskSpaceWarningLimit (App.config) is above the free space.
+                IDCPSServiceInterface service = DCPSServiceInterface.GetServiceInterface();
+                service.CheckSystemErrors();
+                service.CheckSystemErrors();
+
+                Assert.Single(smtp.To(Address(group), 2, 2));
+            }
+            finally
+            {
+                groups.RemoveGroupSettings(group.Id);
+            }
+        }
+
+        [Fact]
+        public void MailDestinationSendsTheFilesAsAttachments()
+        {
+            MailDestination destination = new MailDestination();
+            string to = Guid.NewGuid().ToString("N") + "@localhost";
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string settings = Path.Combine(dir, "mail.xml");
+                destination.Create(to, settings);
+                IAction action = destination.Factory.Create(destination.TypeId, settings);
+                foreach (string name in new[] { "a.pdf", "b.tif" })
+                {
+                    File.WriteAllText(Path.Combine(dir, name), "pages of " + name);
+                    action.AddFile(new SavedFile(Path.Combine(dir, name)));
+                }
+                action.DoAction();
+
+                string mail = smtp.To(to).Single();
+                Assert.Contains("filename=a.pdf", mail);
+                Assert.Contains(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("pages of b.tif")), mail);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void ExampleHostIsRefused()
+        {
+            EmailSetting current = smtp.Service.GetEmailSettings();
+            smtp.Service.SetEmailSettings(new EmailSetting("smtp.example.com", "", "", false, smtp.Port, "mail@example.com"));
+            try
+            {
+                string to = Guid.NewGuid().ToString("N") + "@localhost";
+                Assert.Equal("Cannot connect to SMTP server.", Assert.Throws<FaultException>(() => smtp.Service.SendEmail(new[] { to }, "x", "y")).Message);
+            }
+            finally
+            {
+                smtp.Service.SetEmailSettings(current);
+            }
+        }
+    }
+}
