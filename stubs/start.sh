@@ -7,6 +7,9 @@ root=$(pwd)
 run=${DCPS_RUN:-/tmp/dcps-run}
 mkdir -p "$run"
 export MONO_IOMAP=all
+# The scanner stand-in scans the page images of this folder (the tests put theirs there).
+export DCPS_SCAN_INPUT=${DCPS_SCAN_INPUT:-$run/scan-input}
+mkdir -p "$DCPS_SCAN_INPUT"
 
 # SMTP: Debian python3-aiosmtpd, printing each message it receives into smtp.log.
 if ! [ -f "$run/smtp.pid" ] || ! kill -0 "$(cat "$run/smtp.pid")" 2>/dev/null; then

@@ -12,7 +12,8 @@
  *       ProjectRunner.ini), in name order, becomes one page, saved as PNG with the profile's
  *       resolution as its DPI into <DCPS temp>/<this process id, 8 hex digits>, the folder
  *       DeviceRunner keeps for it; the result INI lists them ([file] count, 1..N), gives
- *       [ScanResult] ReturnCode and the counters after the scan.
+ *       [ScanResult] ReturnCode and the counters after the scan. While a file named "hold" lies in
+ *       the input folder the paper is held in the feeder: the scan waits until it is taken away.
  * The model is the first DS- number in the driver name. Counters are kept per address in
  * <StateFolder>/<address>.ini: ADF pages raise ADFScanCount and ConsumableCount1, flatbed pages
  * FlatbedScanCount. A model missing from ProjectRunner.ini does not answer (exit code 1, or
@@ -26,6 +27,7 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using DocumentCapture.Core;
 
 namespace ProjectRunner
@@ -132,6 +134,10 @@ namespace ProjectRunner
                 Process.GetCurrentProcess().Id.ToString("X8"));
             Directory.CreateDirectory(pageDir);
 
+            while (File.Exists(Path.Combine(GetInputFolder(), "hold")))
+            {
+                Thread.Sleep(200);
+            }
             List<string> inputs = GetInputFiles();
             for (int i = 0; i < inputs.Count; i++)
             {
@@ -218,12 +224,7 @@ namespace ProjectRunner
         /// </summary>
         private static List<string> GetInputFiles()
         {
-            string folder = Environment.GetEnvironmentVariable("DCPS_SCAN_INPUT");
-            if (string.IsNullOrEmpty(folder))
-            {
-                folder = settings.GetValueAsString("Settings", "InputFolder", string.Empty);
-            }
-
+            string folder = GetInputFolder();
             List<string> files = new List<string>();
             if (!Directory.Exists(folder))
             {
@@ -239,6 +240,16 @@ namespace ProjectRunner
             }
             files.Sort(StringComparer.Ordinal);
             return files;
+        }
+
+        private static string GetInputFolder()
+        {
+            string folder = Environment.GetEnvironmentVariable("DCPS_SCAN_INPUT");
+            if (string.IsNullOrEmpty(folder))
+            {
+                folder = settings.GetValueAsString("Settings", "InputFolder", string.Empty);
+            }
+            return folder;
         }
 
         private static string GetStateFile(string address)

@@ -714,7 +714,7 @@ namespace DocumentCaptureCore
             ActionStore actionStore = new ActionStore(Directory.GetFiles(SpecialPath.ActionExtensionsDir, "*.adi"));
             // The folder is under the common application data folder, with the device Uid
             // formatted as a hyphenated GUID.
-            string actionDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"MIVOLIX\DCPS\Scanners\" + device.Uid.ToString() + @"\actions");
+            string actionDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Mivolix\DCPS\Scanners\" + device.Uid.ToString() + @"\actions");
             actionStore.Location = actionDir;
 
 

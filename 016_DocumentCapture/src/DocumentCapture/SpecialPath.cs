@@ -197,7 +197,7 @@ namespace DocumentCapture
             {
                 if (string.IsNullOrEmpty(dcpsTempDir))
                 {
-                    dcpsTempDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"MIVOLIX\DCPS\Temp\");
+                    dcpsTempDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Mivolix\DCPS\Temp\");
                     try
                     {
                         if (!Directory.Exists(dcpsTempDir))

@@ -1,0 +1,192 @@
+/*
+ * Running a saved job through the running service: ExecuteJob starts JobRunner.exe /SvJob, the
+ * scanner stand-in scans the page images put in $DCPS_SCAN_INPUT, the files are saved in the job's
+ * format and naming scheme and handed to a folder destination, and the runner's end entry lands in
+ * the scanner's scanner.log. Also: the service's limit of running jobs, and an unknown job or scanner.
+ */
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using DcpServer;
+using DocumentCapture.Core;
+using Xunit;
+
+namespace RunJob.Tests
+{
+    public class RunJobTests : IDisposable
+    {
+        private const string Address = "127.0.0.62";
+        private static readonly string BaseAddress = Environment.GetEnvironmentVariable("DCPS_URL") ?? "http://127.0.0.1:8731/DcpServer/";
+        private static readonly string Input = Environment.GetEnvironmentVariable("DCPS_SCAN_INPUT");
+
+        private readonly IScannerManager scanners = Open<IScannerManager>("ScannerManager");
+        private readonly IJobManager jobs = Open<IJobManager>("JobManager");
+        private readonly IDocumentCaptureService dcps = Open<IDocumentCaptureService>("DocumentCaptureService");
+        private readonly string output = Path.Combine(Path.GetTempPath(), "runjob-" + Guid.NewGuid().ToString("N"));
+        private readonly ScannerInfo scanner;
+        private readonly Guid folderType;
+        private readonly Guid folder;
+
+        public RunJobTests()
+        {
+            Assert.False(string.IsNullOrEmpty(Input), "DCPS_SCAN_INPUT names the stand-in's input folder, as for the service");
+            Directory.CreateDirectory(Input);
+            scanners.Remove(scanners.GetScannerByAddress(Address));
+            ScannerInfo s = scanners.Create();
+            s.Name = "runjob-tests";
+            s.Address = Address;
+            s.DriverName = scanners.GetInstalledDriver()[0];
+            scanner = scanners.Connect(s);
+            scanners.Save(scanner);
+
+            folderType = jobs.GetDestinationTypes().Single(t => t.Name == "Folder").TypeId;
+            Dictionary<string, string> setting = jobs.CreateDestinationSetting(scanner.Id, folderType);
+            folder = new Guid(setting["Id"]);
+            setting["Name"] = "scans";
+            setting["TargetFolder"] = output;
+            jobs.SaveDestinationSettings(scanner.Id, folderType, folder, setting);
+        }
+
+        private static T Open<T>(string name)
+        {
+            return new ChannelFactory<T>(new BasicHttpBinding(), new EndpointAddress(BaseAddress + name)).CreateChannel();
+        }
+
+        public void Dispose()
+        {
+            foreach (string file in Directory.GetFiles(Input, "runjob-*").Concat(new[] { Path.Combine(Input, "hold") }))
+            {
+                File.Delete(file);
+            }
+            scanners.Remove(scanners.GetScannerById(scanner.Id));
+            if (Directory.Exists(output))
+            {
+                Directory.Delete(output, true);
+            }
+        }
+
+        private JobInfo SaveJob(SaveFormat format, string prefix, bool date, int digits, int start)
+        {
+            JobInfo job = jobs.CreateJob(scanner.Id);
+            job.Name = prefix + " job";
+            job.DestinationTypeId = folderType;
+            job.DestinationId = folder;
+            job.SaveSettings.FileFormat = format;
+            job.SaveSettings.NameSettings.FileNameType = FileNameType.Prefix;
+            job.SaveSettings.NameSettings.FilePrefix = prefix;
+            job.SaveSettings.NameSettings.UseDateTime = date;
+            job.SaveSettings.NameSettings.DateFormat = DateFormat.YYYYMMDD;
+            job.SaveSettings.NameSettings.TimeFormat = TimeFormat.None;
+            job.SaveSettings.NameSettings.CounterDigit = digits;
+            job.SaveSettings.NameSettings.CounterStartNumber = start;
+            jobs.SaveJob(scanner.Id, job);
+            return job;
+        }
+
+        /// <summary>
+        /// The scanner.log fields (time, type, qualifier, uri, scanner, job, ticket, pages, "", error)
+        /// of the job's end entries, waited for up to a minute until there are as many as asked.
+        /// </summary>
+        private List<string[]> WaitForEndEntries(Guid jobId, int count)
+        {
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Mivolix", "DCPS", "Scanners", scanner.Id.ToString(), "Logs", "scanner.log");
+            Stopwatch watch = Stopwatch.StartNew();
+            while (true)
+            {
+                List<string[]> entries = (File.Exists(log) ? File.ReadAllLines(log) : new string[0]).Select(l => l.Split('\t'))
+                    .Where(f => f[5] == jobId.ToString("N") && f[2] != "32769").ToList();
+                if (entries.Count >= count || watch.Elapsed.TotalSeconds > 60)
+                {
+                    return entries;
+                }
+                Thread.Sleep(250);
+            }
+        }
+
+        private static void PutPages(int count)
+        {
+            for (int i = 1; i <= count; i++)
+            {
+                using (Bitmap page = new Bitmap(170, 220))
+                using (Graphics g = Graphics.FromImage(page))
+                {
+                    g.Clear(Color.White);
+                    g.FillRectangle(Brushes.Black, 20, 20 * i, 100, 10);
+                    page.Save(Path.Combine(Input, "runjob-" + i + ".png"), ImageFormat.Png);
+                }
+            }
+        }
+
+        [Fact]
+        public void PdfAndMultiPageTiffJobsScanThreePagesIntoTheDestinationFolder()
+        {
+            PutPages(3);
+            JobInfo pdf = SaveJob(SaveFormat.PDF, "inv", false, 3, 1);
+            JobInfo tiff = SaveJob(SaveFormat.MultiTiff, "let", true, 2, 7);
+
+            Assert.Equal(0, jobs.ExecuteJob(scanner.Id, pdf.Id, Address, string.Empty));
+            string[] pdfEntry = WaitForEndEntries(pdf.Id, 1).Single();
+            Assert.Equal(0, jobs.ExecuteJob(scanner.Id, tiff.Id, Address, string.Empty));
+            string[] tiffEntry = WaitForEndEntries(tiff.Id, 1).Single();
+
+            // Ended well (Information, 0x8004) with three pages and no error.
+            Assert.Equal(new[] { "2", "32772", "\"" + Address + "\"", "3", "\"\"" }, new[] { pdfEntry[1], pdfEntry[2], pdfEntry[3], pdfEntry[7], pdfEntry[9] });
+            Assert.Equal(new[] { "2", "32772", "3" }, new[] { tiffEntry[1], tiffEntry[2], tiffEntry[7] });
+
+            // Prefix, date (a file-level date is followed by "_") and counter, as the jobs' schemes say.
+            string tiffName = "let" + DateTime.Now.ToString("yyyyMMdd") + "_07.tif";
+            Assert.Equal(new[] { "inv001.pdf", tiffName }, Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+            Process pdfinfo = Process.Start(new ProcessStartInfo("pdfinfo", Path.Combine(output, "inv001.pdf")) { RedirectStandardOutput = true, UseShellExecute = false });
+            Assert.Matches(@"\nPages:\s+3\n", pdfinfo.StandardOutput.ReadToEnd());
+            using (Image image = Image.FromFile(Path.Combine(output, tiffName)))
+            {
+                Assert.Equal(ImageFormat.Tiff.Guid, image.RawFormat.Guid);
+                Assert.Equal(3, image.GetFrameCount(FrameDimension.Page));
+            }
+        }
+
+        [Fact]
+        public void MoreRunningJobsThanTheServiceAllowsAreRefused()
+        {
+            // The stand-in holds every scan while a "hold" file lies in its input folder.
+            string hold = Path.Combine(Input, "hold");
+            JobInfo job = SaveJob(SaveFormat.PDF, "held", false, 3, 1);
+            int max = int.Parse(dcps.GetServiceStatus()["MaxAllowedScanningProcess"]);
+            File.WriteAllText(hold, string.Empty);
+            try
+            {
+                for (int i = 0; i < max; i++)
+                {
+                    Assert.Equal(0, jobs.ExecuteJob(scanner.Id, job.Id, Address, string.Empty));
+                }
+                Assert.Equal(-1, jobs.ExecuteJob(scanner.Id, job.Id, Address, string.Empty));
+            }
+            finally
+            {
+                File.Delete(hold);
+            }
+            // With no pages in the feeder the held jobs end with an error and free their places.
+            Assert.Equal(max, WaitForEndEntries(job.Id, max).Count(f => f[2] == "32771" && f[9] == "\"ErrorNoDocument\""));
+            Assert.Equal("0", dcps.GetServiceStatus()["CurrentScanProcesses"]);
+        }
+
+        [Fact]
+        public void AnUnknownJobEndsWithAnErrorAndAnUnknownScannerIsAFault()
+        {
+            Guid unknown = Guid.NewGuid();
+            Assert.Equal(0, jobs.ExecuteJob(scanner.Id, unknown, Address, string.Empty));
+            string[] entry = WaitForEndEntries(unknown, 1).Single();
+            Assert.Equal(new[] { "1", "32771", "0" }, new[] { entry[1], entry[2], entry[7] });
+            Assert.Contains("No such job", entry[9]);
+
+            FaultException fault = Assert.ThrowsAny<FaultException>(() => jobs.ExecuteJob(Guid.NewGuid(), unknown, Address, string.Empty));
+            Assert.Equal("Can't find specified scanner", fault.Message);
+        }
+    }
+}
