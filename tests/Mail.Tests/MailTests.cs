@@ -5,6 +5,8 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
@@ -124,45 +126,81 @@ namespace Mail.Tests
             return scanner;
         }
 
-        [Fact]
-        public void JobReportGoesToTheGroupsMonitoringTheScanner()
+        /// <summary>
+        /// A job to a folder destination of its own; both are named after the folder's last part.
+        /// </summary>
+        private JobInfo SaveFolderJob(IJobManager jobs, Guid scannerId, string targetFolder)
         {
+            Guid folderType = jobs.GetDestinationTypes().Single(t => t.Name == "Folder").TypeId;
+            Dictionary<string, string> setting = jobs.CreateDestinationSetting(scannerId, folderType);
+            setting["Name"] = Path.GetFileName(targetFolder);
+            setting["TargetFolder"] = targetFolder;
+            jobs.SaveDestinationSettings(scannerId, folderType, new Guid(setting["Id"]), setting);
+
+            JobInfo job = jobs.CreateJob(scannerId);
+            job.Name = "mail" + Path.GetFileName(targetFolder);
+            job.DestinationTypeId = folderType;
+            job.DestinationId = new Guid(setting["Id"]);
+            jobs.SaveJob(scannerId, job);
+            return job;
+        }
+
+        [Fact]
+        public void JobReportsOfARunGoToTheGroupsMonitoringTheScanner()
+        {
+            // The scanner stand-in scans the page images of the service's DCPS_SCAN_INPUT.
+            string input = Environment.GetEnvironmentVariable("DCPS_SCAN_INPUT");
+            Assert.False(string.IsNullOrEmpty(input), "DCPS_SCAN_INPUT names the stand-in's input folder, as for the service");
+            Directory.CreateDirectory(input);
+            string output = Path.Combine(Path.GetTempPath(), "mailtests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(output);
+            for (int i = 1; i <= 2; i++)
+            {
+                using (Bitmap page = new Bitmap(170, 220))
+                {
+                    page.Save(Path.Combine(input, "mailtest-" + i + ".png"), ImageFormat.Png);
+                }
+            }
+            // A file where the failing job's folder should be: the folder destination cannot make it.
+            File.WriteAllText(Path.Combine(output, "taken"), string.Empty);
+
             IJobManager jobs = Smtp.Open<IJobManager>("JobManager");
             ScannerInfo scanner = SaveScanner();
-            ScannerUserGroup monitoring = SaveGroup(new[] { scanner.Id }, Notify(ScheduleType.OnEvent, 1, 2, 3));
+            ScannerUserGroup monitoring = SaveGroup(new[] { scanner.Id }, Notify(ScheduleType.OnEvent, 2, 3));
             ScannerUserGroup other = SaveGroup(new[] { Guid.NewGuid() }, Notify(ScheduleType.OnEvent, 1, 2, 3));
             try
             {
-                JobInfo job = jobs.CreateJob(scanner.Id);
-                job.Name = "mailjob";
-                jobs.SaveJob(scanner.Id, job);
-                Assert.Equal(0, jobs.ExecuteJob(scanner.Id, job.Id, scanner.Address, string.Empty));
+                JobInfo good = SaveFolderJob(jobs, scanner.Id, Path.Combine(output, "scans"));
+                JobInfo failing = SaveFolderJob(jobs, scanner.Id, Path.Combine(output, "taken"));
 
-                // The end of the job as the runner reports it, for the ticket the service logged
-                // when it published the job (whichever end entry comes first makes the report).
-                string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Mivolix\DCPS\Scanners", scanner.Id.ToString(), @"Logs\scanner.log");
-                Guid ticket = new Guid(File.ReadAllLines(log).Last(l => l.Contains("\t32769\t")).Split('\t')[6]);
-                DCPSEventLogEntry end = new DCPSEventLogEntry(DcpEventLogEntryType.Information, "Scanner", 32772, scanner.Address, scanner.Id, job.Id, ticket, string.Empty);
-                end.SetProperty("ScanPages", "2");
-                end.SetProperty("ConsumableCount1", "1000");
-                end.SetProperty("ConsumableLimit1", "1000");
-                smtp.Service.OnScanEnd(scanner.Id, ticket);
-                smtp.Service.WriteLogEntry(end, false);
+                // The runner's end entry makes the report: ended well, with the pages scanned.
+                Assert.Equal(0, jobs.ExecuteJob(scanner.Id, good.Id, scanner.Address, string.Empty));
+                string report = smtp.To(Address(monitoring), 1, 60).Single();
+                Assert.Contains("Job execution successfully completed.", report.Split('\n').Single(l => l.StartsWith("Subject:")));
+                Assert.Contains("mailscans", report);
+                Assert.Contains("pages 2", report);
 
-                // The job report, and the consumable warning since the count reached its limit.
-                List<string> mails = smtp.To(Address(monitoring), 2);
-                Assert.Equal(2, mails.Count);
-                string report = mails.Single(m => m.Contains("mailjob"));
-                Assert.Contains(scanner.Name, report);
-                Assert.Contains("1000 / 1000", mails.Single(m => m != report));
+                // Ended with the destination's error (its text names the folder on its second line),
+                // which the report reads under the name the runner writes it.
+                Assert.Equal(0, jobs.ExecuteJob(scanner.Id, failing.Id, scanner.Address, string.Empty));
+                string error = smtp.To(Address(monitoring), 2, 60).Single(m => m != report);
+                Assert.Contains("Job error occurred.", error.Split('\n').Single(l => l.StartsWith("Subject:")));
+                Assert.Contains("mailtaken", error);
+                List<string> lines = error.Replace("\r", "").Split('\n').ToList();
+                Assert.Equal(Path.Combine(output, "taken"), lines[lines.FindIndex(l => l.Contains("ErrorReason ")) + 1]);
+
                 Assert.Empty(smtp.To(Address(other), 1, 2));
-                jobs.DeleteJob(scanner.Id, job.Id);
             }
             finally
             {
                 groups.RemoveGroupSettings(monitoring.Id);
                 groups.RemoveGroupSettings(other.Id);
                 scanners.Remove(scanner);
+                foreach (string file in Directory.GetFiles(input, "mailtest-*"))
+                {
+                    File.Delete(file);
+                }
+                Directory.Delete(output, true);
             }
         }
 

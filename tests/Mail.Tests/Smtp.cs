@@ -18,7 +18,7 @@ namespace Mail.Tests
 {
     public sealed class Smtp : IDisposable
     {
-        public const string BaseAddress = "http://127.0.0.1:8731/DcpServer/";
+        public static readonly string BaseAddress = Environment.GetEnvironmentVariable("DCPS_URL") ?? "http://127.0.0.1:8731/DcpServer/";
 
         public readonly int Port;
         public readonly IDocumentCaptureService Service = Open<IDocumentCaptureService>("DocumentCaptureService");
