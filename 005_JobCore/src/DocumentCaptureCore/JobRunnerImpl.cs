@@ -71,7 +71,7 @@ namespace DocumentCaptureCore
                 // マルチアクションの場合に、アクション適用ファイルのディレクトリを保存しておく
                 if (setting != null)
                 {
-                    string saveFolder = setting.GetSaveFolder();
+                    string saveFolder = Path.GetFullPath(setting.GetSaveFolder());
                     string dir = Path.GetDirectoryName(file);
                     // The Substring below skips saveFolder.Length + 1 characters from the start of
                     // dir, so the subfolder is correct only when dir begins with saveFolder
@@ -291,9 +291,9 @@ namespace DocumentCaptureCore
         // スキャナ内蔵のブランクページ・スキップに失敗するセーブオプションなら、Blank Page Skipを無効化して、代わりにDCPS ブランクページ条件を追加する
         private static bool ShouldDisableBlankPageSkip(SaveSetting saveSetting)
         {
-            // Returns true as soon as any naming scheme item or any job separation item is a
-            // barcode or OCR naming item. It also returns true when job separation holds a blank
-            // page filter setting.
+            // Returns true as soon as any naming scheme item is a barcode or OCR naming item, or
+            // any job separation item a barcode or OCR filter setting. It also returns true when
+            // job separation holds a blank page filter setting.
             for (int i = 0; i < saveSetting.FileNamingScheme.Count; i++)
             {
                 if (saveSetting.FileNamingScheme.GetItem(i) is BarcodeCharacterNamingItem)
@@ -308,11 +308,11 @@ namespace DocumentCaptureCore
 
             for (int i = 0; i < saveSetting.JobSeparationSettings.FilterCount; i++)
             {
-                if (saveSetting.JobSeparationSettings.GetItem(i) is BarcodeCharacterNamingItem)
+                if (saveSetting.JobSeparationSettings.GetItem(i) is BarcodeFilterSetting)
                 {
                     return true;
                 }
-                if (saveSetting.JobSeparationSettings.GetItem(i) is OcrCharacterNamingItem)
+                if (saveSetting.JobSeparationSettings.GetItem(i) is OcrFilterSetting)
                 {
                     return true;
                 }
