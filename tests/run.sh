@@ -3,7 +3,7 @@
 # The stand-ins the tests talk to are started first by `bash stubs/start.sh`.
 set -uo pipefail
 cd "$(dirname "$0")/.."
-export MONO_IOMAP=all
+export MONO_IOMAP=all DCPS_SCAN_INPUT=${DCPS_SCAN_INPUT:-${DCPS_RUN:-/tmp/dcps-run}/scan-input}
 dotnet build DocumentCapture.slnx -nologo -v q || exit 1
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 passed=0; failed=0; skipped=0; status=0
