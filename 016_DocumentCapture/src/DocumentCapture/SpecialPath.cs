@@ -197,7 +197,8 @@ namespace DocumentCapture
             {
                 if (string.IsNullOrEmpty(dcpsTempDir))
                 {
-                    dcpsTempDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Mivolix\DCPS\Temp\");
+                    // Spelled with the platform's separators: the saved files' paths reach native image readers.
+                    dcpsTempDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Mivolix", "DCPS", "Temp") + Path.DirectorySeparatorChar;
                     try
                     {
                         if (!Directory.Exists(dcpsTempDir))
