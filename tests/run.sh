@@ -9,7 +9,7 @@ runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.co
 passed=0; failed=0; skipped=0; status=0
 for dll in tests/*/bin/Debug/net48/*.Tests.dll tests/*/bin/Debug/net48/*.Tests.exe; do
     [ -f "$dll" ] || continue
-    out=$(xvfb-run -a mono "$runner" "$dll" -parallel none 2>&1); rc=$?
+    out=$(timeout 900 xvfb-run -a mono "$runner" "$dll" -parallel none 2>&1); rc=$?
     echo "$out" | tail -n 40
     line=$(echo "$out" | grep -E "Total: [0-9]+" | tail -n 1)
     if [ -z "$line" ]; then echo "no summary from $dll"; status=1; failed=$((failed+1)); continue; fi
