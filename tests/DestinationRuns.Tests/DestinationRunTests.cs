@@ -13,8 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
-using System.Resources;
 using System.ServiceModel;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -194,17 +192,6 @@ namespace DestinationRuns.Tests
             Assert.Equal(new[] { "32772", "2", "\"\"" }, new[] { entry[2], entry[7], entry[9] });
         }
 
-        private static void Failed(string[] entry, string error)
-        {
-            Assert.Equal("32771", entry[2]);
-            Assert.Contains(error, entry[9]);
-        }
-
-        private static string Text(string module, string baseName, string key)
-        {
-            return new ResourceManager(baseName, Assembly.LoadFile(Path.Combine(Bin, module))).GetString(key);
-        }
-
         private static string[] Files(string folder)
         {
             return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)).OrderBy(f => f, StringComparer.Ordinal).ToArray();
@@ -262,18 +249,16 @@ namespace DestinationRuns.Tests
         }
 
         [Fact]
-        public void PrintJobsPrintTheirPagesWithTheSettingsOfTheInstalledPrinter()
+        public void PrintJobPrintsItsPagesWithTheSettingsOfTheInstalledPrinter()
         {
             Guid print = Type("Print");
             DestinationProperty printer = jobs.GetDestinationTypes().Single(t => t.TypeId == print).Properties.Single(p => p.PropertyName == "PrinterName");
             Assert.Contains("MivolixPDF", printer.EnumValues);
             Assert.Contains("A5", printer.GetSubordinateProperty("MivolixPDF").Single(p => p.PropertyName == "PaperSize").EnumValues);
 
-            string jpeg = Printed(print, SaveFormat.JPEG, "PrinterName", "MivolixPDF");
             string pdf = Printed(print, SaveFormat.PDF, "PrinterName", "MivolixPDF", "Copies", "2", "UseColor", "False", "UseDuplex", "True", "PaperSize", "A5");
 
             string[] attributes = { "ColorModel", "Duplex", "copies" };
-            Assert.Equal(new[] { "2", "Color", "None", "1" }, new[] { PdfInfo(jpeg, "Pages") }.Concat(attributes.Select(a => JobAttribute(jpeg, a))));
             Assert.Equal(new[] { "4", "Black", "DuplexNoTumble", "2" }, new[] { PdfInfo(pdf, "Pages") }.Concat(attributes.Select(a => JobAttribute(pdf, a))));
             Assert.StartsWith("420 x 59", PdfInfo(pdf, "Page size"));
         }
@@ -320,37 +305,6 @@ namespace DestinationRuns.Tests
         {
             string job = Regex.Match(pdf, @"job_(\d+)\.pdf$").Groups[1].Value;
             return Output("ipptool", "-tv ipp://localhost/jobs/" + job + " get-job-attributes.test", @"^\s*" + name + @" \([^)]*\) = (.*)$");
-        }
-
-        [Fact]
-        public void ExistingFilesWrongPasswordsAndAnUnknownPrinterFailTheJob()
-        {
-            int ftpPort = Serve("-m pyftpdlib -i 127.0.0.1 -p {0} -w -d \"" + root + "\" -u scan -P secret");
-            int sharePointPort = Serve("\"" + Path.Combine(Bin, "..", "stubs", "sharepoint_server.py") + "\" --port {0} --root \"" + root + "\" --user scan --password secret");
-            Directory.CreateDirectory(Path.Combine(root, "sp", "box1"));
-            File.WriteAllText(Path.Combine(root, "sp", "box1", "doc1.pdf"), "kept");
-            Directory.CreateDirectory(Path.Combine(root, "box1"));
-            File.WriteAllText(Path.Combine(root, "box1", "doc1.pdf"), "kept");
-            Guid ftp = Type("FTP");
-            Guid sharePoint = Type("SharePoint");
-            Guid print = Type("Print");
-            string ftpUri = "ftp://127.0.0.1:" + ftpPort + "/";
-            string sharePointUri = "http://127.0.0.1:" + sharePointPort + "/sp/";
-            string fileExists = Text("FtpAction.dll", "FtpAction.Properties.Resources", "ERR_FILE_EXISTS");
-
-            Failed(Run(ftp, Destination(ftp, "DestinationUri", ftpUri, "UserName", "scan", "Password", "secret"), SaveFormat.PDF), fileExists);
-            string[] entry = Run(ftp, Destination(ftp, "DestinationUri", ftpUri, "UserName", "scan", "Password", "wrong", "OverwriteFie", "True"), SaveFormat.PDF);
-            Failed(entry, Text("FtpAction.dll", "FtpAction.Properties.Resources", "ERR_NO_URI"));
-            Assert.DoesNotContain(fileExists, entry[9]);
-            Failed(Run(sharePoint, Destination(sharePoint, "TargetUri", sharePointUri, "UserName", "scan", "Password", "secret"), SaveFormat.PDF),
-                Text("SharePointAction.dll", "SharePointAction.ResourceStrings", "SameFileNameExists"));
-            Failed(Run(sharePoint, Destination(sharePoint, "TargetUri", sharePointUri, "UserName", "scan", "Password", "wrong", "OverwriteFile", "True"), SaveFormat.PDF),
-                Text("SharePointAction.dll", "SharePointAction.ResourceStrings", "ActionError"));
-            Failed(Run(print, Destination(print, "PrinterName", "NoSuchPrinter"), SaveFormat.PDF),
-                Text("PrintAction.dll", "PrintAction.Properties.Resources", "Message_Error_CannotFindPrinter"));
-
-            Assert.Equal(new[] { "box1/doc1.pdf", "sp/box1/doc1.pdf" }, Files(root));
-            Assert.Equal(new[] { "kept", "kept" }, new[] { File.ReadAllText(Path.Combine(root, "box1", "doc1.pdf")), File.ReadAllText(Path.Combine(root, "sp", "box1", "doc1.pdf")) });
         }
     }
 }

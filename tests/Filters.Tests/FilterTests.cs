@@ -71,18 +71,11 @@ namespace Filters.Tests
         }
 
         [Fact]
-        public void BarcodeFilterReportsEachBarcodeAsText()
+        public void BarcodeFilterReportsEachBarcodeOfAnEnabledTypeInTheTargetArea()
         {
             Assert.Equal(new[] { "JOB-0042" }, Texts(new BarcodeFilterSetting().CreateFilter(), BarcodePage()));
             Assert.Empty(Texts(new BarcodeFilterSetting().CreateFilter(), Page()));
-        }
-
-        [Fact]
-        public void BarcodeFilterKeepsToEnabledTypesAndTargetArea()
-        {
-            DcRectangleF all = DcRectangleF.Empty;
-            Assert.Empty(Texts(Barcode(BarcodeType.QR | BarcodeType.CODE39, true, all), BarcodePage()));
-            Assert.Equal(new[] { "JOB-0042" }, Texts(Barcode(BarcodeType.CODE128, true, all), BarcodePage()));
+            Assert.Empty(Texts(Barcode(BarcodeType.QR | BarcodeType.CODE39, true, DcRectangleF.Empty), BarcodePage()));
             Assert.Empty(Texts(Barcode(BarcodeType.CODE128, false, new DcRectangleF(0, 1.5, 4, 1.5)), BarcodePage()));
             Assert.Equal(new[] { "JOB-0042" }, Texts(Barcode(BarcodeType.CODE128, false, new DcRectangleF(0, 0, 4, 1)), BarcodePage()));
         }

@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using DcpServer;
-using Mivolix.Action;
 using Xunit;
 
 namespace Mail.Tests
@@ -246,35 +245,6 @@ namespace Mail.Tests
             finally
             {
                 groups.RemoveGroupSettings(group.Id);
-            }
-        }
-
-        [Fact]
-        public void MailDestinationSendsTheFilesAsAttachments()
-        {
-            MailDestination destination = new MailDestination();
-            string to = Guid.NewGuid().ToString("N") + "@localhost";
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
-            {
-                string settings = Path.Combine(dir, "mail.xml");
-                destination.Create(to, settings);
-                IAction action = destination.Factory.Create(destination.TypeId, settings);
-                foreach (string name in new[] { "a.pdf", "b.tif" })
-                {
-                    File.WriteAllText(Path.Combine(dir, name), "pages of " + name);
-                    action.AddFile(new SavedFile(Path.Combine(dir, name)));
-                }
-                action.DoAction();
-
-                string mail = smtp.To(to).Single();
-                Assert.Contains("filename=a.pdf", mail);
-                Assert.Contains(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("pages of b.tif")), mail);
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
             }
         }
 

@@ -130,6 +130,7 @@ namespace Print.Tests
             Assert.Equal("3", PdfInfo(output, "Pages"));
             Assert.Equal("None", JobAttribute(output, "Duplex"));
             Assert.Equal("Color", JobAttribute(output, "ColorModel"));
+            File.Delete(output);
         }
 
         [Fact]
@@ -178,6 +179,7 @@ namespace Print.Tests
             Assert.Equal("Black", JobAttribute(output, "ColorModel"));
             Assert.Equal("DuplexNoTumble", JobAttribute(output, "Duplex"));
             Assert.Equal("False", initializer.GetSubordinatePropertyConverter("UseColor").GetPropertyValue(action));
+            File.Delete(output);
         }
     }
 }

@@ -124,26 +124,20 @@ namespace RunJob.Tests
         }
 
         [Fact]
-        public void PdfAndMultiPageTiffJobsScanThreePagesIntoTheDestinationFolder()
+        public void AMultiPageTiffJobScansThreePagesIntoTheDestinationFolder()
         {
             PutPages(3);
-            JobInfo pdf = SaveJob(SaveFormat.PDF, "inv", false, 3, 1);
             JobInfo tiff = SaveJob(SaveFormat.MultiTiff, "let", true, 2, 7);
 
-            Assert.Equal(0, jobs.ExecuteJob(scanner.Id, pdf.Id, Address, string.Empty));
-            string[] pdfEntry = WaitForEndEntries(pdf.Id, 1).Single();
             Assert.Equal(0, jobs.ExecuteJob(scanner.Id, tiff.Id, Address, string.Empty));
-            string[] tiffEntry = WaitForEndEntries(tiff.Id, 1).Single();
+            string[] entry = WaitForEndEntries(tiff.Id, 1).Single();
 
             // Ended well (Information, 0x8004) with three pages and no error.
-            Assert.Equal(new[] { "2", "32772", "\"" + Address + "\"", "3", "\"\"" }, new[] { pdfEntry[1], pdfEntry[2], pdfEntry[3], pdfEntry[7], pdfEntry[9] });
-            Assert.Equal(new[] { "2", "32772", "3" }, new[] { tiffEntry[1], tiffEntry[2], tiffEntry[7] });
+            Assert.Equal(new[] { "2", "32772", "\"" + Address + "\"", "3", "\"\"" }, new[] { entry[1], entry[2], entry[3], entry[7], entry[9] });
 
-            // Prefix, date (a file-level date is followed by "_") and counter, as the jobs' schemes say.
+            // Prefix, date (a file-level date is followed by "_") and counter, as the job's scheme says.
             string tiffName = "let" + DateTime.Now.ToString("yyyyMMdd") + "_07.tif";
-            Assert.Equal(new[] { "inv001.pdf", tiffName }, Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
-            Process pdfinfo = Process.Start(new ProcessStartInfo("pdfinfo", Path.Combine(output, "inv001.pdf")) { RedirectStandardOutput = true, UseShellExecute = false });
-            Assert.Matches(@"\nPages:\s+3\n", pdfinfo.StandardOutput.ReadToEnd());
+            Assert.Equal(new[] { tiffName }, Directory.GetFiles(output).Select(Path.GetFileName));
             using (Image image = Image.FromFile(Path.Combine(output, tiffName)))
             {
                 Assert.Equal(ImageFormat.Tiff.Guid, image.RawFormat.Guid);

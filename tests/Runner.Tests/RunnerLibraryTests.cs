@@ -147,9 +147,9 @@ namespace Runner.Tests
                 info.RedirectStandardOutput = true;
                 using (Process client = Process.Start(info))
                 {
-                    string output = client.StandardOutput.ReadToEnd();
+                    System.Threading.Tasks.Task<string> output = client.StandardOutput.ReadToEndAsync();
                     Assert.True(client.WaitForExit(60000));
-                    Assert.Equal("False True", output.Trim());
+                    Assert.Equal("False True", output.Result.Trim());
                 }
                 // Start ran here, on the board the other process wrote to.
                 Assert.True(fired.WaitOne(10000));

@@ -16,7 +16,7 @@ namespace Scanners.Tests
     public class ScannerManagerTests : IDisposable
     {
         private readonly IScannerManager scanners = new ChannelFactory<IScannerManager>(new BasicHttpBinding(),
-            new EndpointAddress("http://127.0.0.1:8731/DcpServer/ScannerManager")).CreateChannel();
+            new EndpointAddress((Environment.GetEnvironmentVariable("DCPS_URL") ?? "http://127.0.0.1:8731/DcpServer/") + "ScannerManager")).CreateChannel();
         private readonly List<ScannerInfo> made = new List<ScannerInfo>();
 
         private ScannerInfo Connect(string address, string driver)

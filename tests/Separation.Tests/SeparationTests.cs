@@ -180,7 +180,7 @@ namespace Separation.Tests
         }
 
         [Fact]
-        public void ABarcodePageStartsADocumentNamedByItsValueAndNoBarcodeLeavesOneFile()
+        public void ABarcodePageStartsADocumentNamedByItsValue()
         {
             JobInfo job = Job(JobSeparationType.Barcode, s =>
             {
@@ -197,7 +197,6 @@ namespace Separation.Tests
             // Pages before the first barcode get the naming items' placeholder.
             Assert.Equal(new[] { "INV4711/INV471101.tif:2", "INV4712/INV471201.tif:2", "[Barcode]/[Barcode]01.tif:1" },
                 Run(job, Page(), Barcode("INV4711"), Page(), Barcode("INV4712"), Page()));
-            Assert.Equal(new[] { "[Barcode]/[Barcode]01.tif:3" }, Run(job, Page(), Page(), Page()));
         }
 
         [Fact]

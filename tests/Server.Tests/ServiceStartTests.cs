@@ -1,6 +1,7 @@
 /*
  * The service start job, through the running service (started by mono-service with
- * DCPServerService.exe.config): each of the four hosts answers a WCF client on 127.0.0.1:8731.
+ * DCPServerService.exe.config): each of the four hosts answers a WCF client on 127.0.0.1:8731
+ * (DCPS_URL names another address).
  */
 using System;
 using System.ServiceModel;
@@ -11,7 +12,7 @@ namespace Server.Tests
 {
     public class ServiceStartTests
     {
-        private const string BaseAddress = "http://127.0.0.1:8731/DcpServer/";
+        private static readonly string BaseAddress = Environment.GetEnvironmentVariable("DCPS_URL") ?? "http://127.0.0.1:8731/DcpServer/";
 
         private static T Open<T>(string name)
         {

@@ -58,8 +58,9 @@ namespace Tools.Tests
             info.EnvironmentVariables["TMPDIR"] = P("tmp");
             using (Process p = Process.Start(info))
             {
-                output = p.StandardOutput.ReadToEnd();
+                System.Threading.Tasks.Task<string> read = p.StandardOutput.ReadToEndAsync();
                 Assert.True(p.WaitForExit(60000));
+                output = read.Result;
                 return p.ExitCode;
             }
         }
