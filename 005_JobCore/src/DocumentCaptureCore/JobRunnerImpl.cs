@@ -71,7 +71,7 @@ namespace DocumentCaptureCore
                 // マルチアクションの場合に、アクション適用ファイルのディレクトリを保存しておく
                 if (setting != null)
                 {
-                    string saveFolder = Path.GetFullPath(setting.GetSaveFolder());
+                    string saveFolder = setting.GetSaveFolder();
                     string dir = Path.GetDirectoryName(file);
                     // The Substring below skips saveFolder.Length + 1 characters from the start of
                     // dir, so the subfolder is correct only when dir begins with saveFolder
