@@ -15,6 +15,7 @@ using System.ServiceModel;
 using System.Threading;
 using DcpServer;
 using DocumentCapture.Core;
+using Service.Tests;
 using Xunit;
 
 namespace RunJob.Tests
@@ -22,41 +23,10 @@ namespace RunJob.Tests
     public class RunJobTests : IDisposable
     {
         private const string Address = "127.0.0.62";
-        private static readonly string BaseAddress = Environment.GetEnvironmentVariable("DCPS_URL") ?? "http://127.0.0.1:8731/DcpServer/";
-        private static readonly string Input = Environment.GetEnvironmentVariable("DCPS_SCAN_INPUT");
+        private static readonly string Input = ScannerWithFolder.Input;
 
-        private readonly IScannerManager scanners = Open<IScannerManager>("ScannerManager");
-        private readonly IJobManager jobs = Open<IJobManager>("JobManager");
-        private readonly IDocumentCaptureService dcps = Open<IDocumentCaptureService>("DocumentCaptureService");
-        private readonly string output = Path.Combine(Path.GetTempPath(), "runjob-" + Guid.NewGuid().ToString("N"));
-        private readonly ScannerInfo scanner;
-        private readonly Guid folderType;
-        private readonly Guid folder;
-
-        public RunJobTests()
-        {
-            Assert.False(string.IsNullOrEmpty(Input), "DCPS_SCAN_INPUT names the stand-in's input folder, as for the service");
-            Directory.CreateDirectory(Input);
-            scanners.Remove(scanners.GetScannerByAddress(Address));
-            ScannerInfo s = scanners.Create();
-            s.Name = "runjob-tests";
-            s.Address = Address;
-            s.DriverName = scanners.GetInstalledDriver()[0];
-            scanner = scanners.Connect(s);
-            scanners.Save(scanner);
-
-            folderType = jobs.GetDestinationTypes().Single(t => t.Name == "Folder").TypeId;
-            Dictionary<string, string> setting = jobs.CreateDestinationSetting(scanner.Id, folderType);
-            folder = new Guid(setting["Id"]);
-            setting["Name"] = "scans";
-            setting["TargetFolder"] = output;
-            jobs.SaveDestinationSettings(scanner.Id, folderType, folder, setting);
-        }
-
-        private static T Open<T>(string name)
-        {
-            return new ChannelFactory<T>(new BasicHttpBinding(), new EndpointAddress(BaseAddress + name)).CreateChannel();
-        }
+        private readonly ScannerWithFolder setup = new ScannerWithFolder(Address, "runjob-tests", "scans");
+        private readonly IDocumentCaptureService dcps = ScannerWithFolder.Open<IDocumentCaptureService>("DocumentCaptureService");
 
         public void Dispose()
         {
@@ -64,19 +34,15 @@ namespace RunJob.Tests
             {
                 File.Delete(file);
             }
-            scanners.Remove(scanners.GetScannerById(scanner.Id));
-            if (Directory.Exists(output))
-            {
-                Directory.Delete(output, true);
-            }
+            setup.Dispose();
         }
 
         private JobInfo SaveJob(SaveFormat format, string prefix, bool date, int digits, int start)
         {
-            JobInfo job = jobs.CreateJob(scanner.Id);
+            JobInfo job = setup.Jobs.CreateJob(setup.Scanner.Id);
             job.Name = prefix + " job";
-            job.DestinationTypeId = folderType;
-            job.DestinationId = folder;
+            job.DestinationTypeId = setup.FolderType;
+            job.DestinationId = setup.Folder;
             job.SaveSettings.FileFormat = format;
             job.SaveSettings.NameSettings.FileNameType = FileNameType.Prefix;
             job.SaveSettings.NameSettings.FilePrefix = prefix;
@@ -85,7 +51,7 @@ namespace RunJob.Tests
             job.SaveSettings.NameSettings.TimeFormat = TimeFormat.None;
             job.SaveSettings.NameSettings.CounterDigit = digits;
             job.SaveSettings.NameSettings.CounterStartNumber = start;
-            jobs.SaveJob(scanner.Id, job);
+            setup.Jobs.SaveJob(setup.Scanner.Id, job);
             return job;
         }
 
@@ -95,7 +61,7 @@ namespace RunJob.Tests
         /// </summary>
         private List<string[]> WaitForEndEntries(Guid jobId, int count)
         {
-            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Mivolix", "DCPS", "Scanners", scanner.Id.ToString(), "Logs", "scanner.log");
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Mivolix", "DCPS", "Scanners", setup.Scanner.Id.ToString(), "Logs", "scanner.log");
             Stopwatch watch = Stopwatch.StartNew();
             while (true)
             {
@@ -129,7 +95,7 @@ namespace RunJob.Tests
             PutPages(3);
             JobInfo tiff = SaveJob(SaveFormat.MultiTiff, "let", true, 2, 7);
 
-            Assert.Equal(0, jobs.ExecuteJob(scanner.Id, tiff.Id, Address, string.Empty));
+            Assert.Equal(0, setup.Jobs.ExecuteJob(setup.Scanner.Id, tiff.Id, Address, string.Empty));
             string[] entry = WaitForEndEntries(tiff.Id, 1).Single();
 
             // Ended well (Information, 0x8004) with three pages and no error.
@@ -137,8 +103,8 @@ namespace RunJob.Tests
 
             // Prefix, date (a file-level date is followed by "_") and counter, as the job's scheme says.
             string tiffName = "let" + DateTime.Now.ToString("yyyyMMdd") + "_07.tif";
-            Assert.Equal(new[] { tiffName }, Directory.GetFiles(output).Select(Path.GetFileName));
-            using (Image image = Image.FromFile(Path.Combine(output, tiffName)))
+            Assert.Equal(new[] { tiffName }, Directory.GetFiles(setup.Output).Select(Path.GetFileName));
+            using (Image image = Image.FromFile(Path.Combine(setup.Output, tiffName)))
             {
                 Assert.Equal(ImageFormat.Tiff.Guid, image.RawFormat.Guid);
                 Assert.Equal(3, image.GetFrameCount(FrameDimension.Page));
@@ -148,7 +114,7 @@ namespace RunJob.Tests
         [Fact]
         public void MoreRunningJobsThanTheServiceAllowsAreRefused()
         {
-            // The stand-in holds every scan while a "hold" file lies in its input folder.
+            // The stand-in holds every scan while a "hold" file lies in its input setup.Folder.
             string hold = Path.Combine(Input, "hold");
             JobInfo job = SaveJob(SaveFormat.PDF, "held", false, 3, 1);
             int max = int.Parse(dcps.GetServiceStatus()["MaxAllowedScanningProcess"]);
@@ -157,9 +123,9 @@ namespace RunJob.Tests
             {
                 for (int i = 0; i < max; i++)
                 {
-                    Assert.Equal(0, jobs.ExecuteJob(scanner.Id, job.Id, Address, string.Empty));
+                    Assert.Equal(0, setup.Jobs.ExecuteJob(setup.Scanner.Id, job.Id, Address, string.Empty));
                 }
-                Assert.Equal(-1, jobs.ExecuteJob(scanner.Id, job.Id, Address, string.Empty));
+                Assert.Equal(-1, setup.Jobs.ExecuteJob(setup.Scanner.Id, job.Id, Address, string.Empty));
             }
             finally
             {
@@ -174,12 +140,12 @@ namespace RunJob.Tests
         public void AnUnknownJobEndsWithAnErrorAndAnUnknownScannerIsAFault()
         {
             Guid unknown = Guid.NewGuid();
-            Assert.Equal(0, jobs.ExecuteJob(scanner.Id, unknown, Address, string.Empty));
+            Assert.Equal(0, setup.Jobs.ExecuteJob(setup.Scanner.Id, unknown, Address, string.Empty));
             string[] entry = WaitForEndEntries(unknown, 1).Single();
             Assert.Equal(new[] { "1", "32771", "0" }, new[] { entry[1], entry[2], entry[7] });
             Assert.Contains("No such job", entry[9]);
 
-            FaultException fault = Assert.ThrowsAny<FaultException>(() => jobs.ExecuteJob(Guid.NewGuid(), unknown, Address, string.Empty));
+            FaultException fault = Assert.ThrowsAny<FaultException>(() => setup.Jobs.ExecuteJob(Guid.NewGuid(), unknown, Address, string.Empty));
             Assert.Equal("Can't find specified scanner", fault.Message);
         }
     }

@@ -23,47 +23,12 @@ namespace Separation.Tests
     /// <summary>
     /// One scanner and one folder destination for the class.
     /// </summary>
-    public class ScannerFixture : IDisposable
+    public class ScannerFixture : Service.Tests.ScannerWithFolder
     {
         public const string Address = "127.0.0.63";
-        public static readonly string Input = Environment.GetEnvironmentVariable("DCPS_SCAN_INPUT");
-        private static readonly string BaseAddress = Environment.GetEnvironmentVariable("DCPS_URL") ?? "http://127.0.0.1:8731/DcpServer/";
 
-        public readonly IScannerManager Scanners = Open<IScannerManager>("ScannerManager");
-        public readonly IJobManager Jobs = Open<IJobManager>("JobManager");
-        public readonly string Output = Path.Combine(Path.GetTempPath(), "separation-" + Guid.NewGuid().ToString("N"));
-        public readonly ScannerInfo Scanner;
-        public readonly Guid FolderType;
-        public readonly Guid Folder;
-
-        public ScannerFixture()
+        public ScannerFixture() : base(Address, "separation-tests", "separated")
         {
-            Assert.False(string.IsNullOrEmpty(Input), "DCPS_SCAN_INPUT names the stand-in's input folder, as for the service");
-            Directory.CreateDirectory(Input);
-            Scanners.Remove(Scanners.GetScannerByAddress(Address));
-            ScannerInfo s = Scanners.Create();
-            s.Name = "separation-tests";
-            s.Address = Address;
-            s.DriverName = Scanners.GetInstalledDriver()[0];
-            Scanner = Scanners.Connect(s);
-            Scanners.Save(Scanner);
-
-            FolderType = Jobs.GetDestinationTypes().Single(t => t.Name == "Folder").TypeId;
-            Dictionary<string, string> setting = Jobs.CreateDestinationSetting(Scanner.Id, FolderType);
-            Folder = new Guid(setting["Id"]);
-            setting["Name"] = "separated";
-            setting["TargetFolder"] = Output;
-            Jobs.SaveDestinationSettings(Scanner.Id, FolderType, Folder, setting);
-        }
-
-        private static T Open<T>(string name)
-        {
-            return new ChannelFactory<T>(new BasicHttpBinding(), new EndpointAddress(BaseAddress + name)).CreateChannel();
-        }
-
-        public void Dispose()
-        {
-            Scanners.Remove(Scanners.GetScannerById(Scanner.Id));
         }
     }
 
