@@ -2,6 +2,7 @@
  * Writes each page as a JPEG file at the quality of the format's "Quality" setting (0 to 100).
  * The page's resolution is written into the JFIF header, which libgdiplus leaves at 1:1.
  */
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -32,7 +33,7 @@ namespace Mivolix.Imaging.IO
                 // SOI, then APP0 "JFIF\0": units at 13 (1 = dots per inch), X and Y density at 14 and 16.
                 if (data.Length > 18 && data[3] == 0xE0 && data[6] == (byte)'J' && data[7] == (byte)'F')
                 {
-                    int dpiX = (int)bitmap.HorizontalResolution, dpiY = (int)bitmap.VerticalResolution;
+                    int dpiX = (int)Math.Round(bitmap.HorizontalResolution), dpiY = (int)Math.Round(bitmap.VerticalResolution);
                     data[13] = 1;
                     data[14] = (byte)(dpiX >> 8); data[15] = (byte)dpiX;
                     data[16] = (byte)(dpiY >> 8); data[17] = (byte)dpiY;

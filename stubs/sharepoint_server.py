@@ -71,9 +71,10 @@ class Handler(BaseHTTPRequestHandler):
         return False
 
     def handle_expect_100(self):
-        # Refuse before the body is sent when the request carries no valid credentials.
+        # Refuse before the body is sent when the request carries no valid credentials, and say that
+        # the connection closes, so that the client sends its authenticated retry on a new one.
         if not self.authorized():
-            self.answer(401, extra={"WWW-Authenticate": 'Basic realm="sharepoint"'})
+            self.answer(401, extra={"WWW-Authenticate": 'Basic realm="sharepoint"', "Connection": "close"})
             self.close_connection = True
             return False
         return super().handle_expect_100()

@@ -138,6 +138,17 @@ namespace Imaging.Tests
                 }
             }
 
+            // A 200 dpi scan comes as 7874 px/m (199.9996 dpi); JPEG and BMP files keep 200 dpi
+            // (libgdiplus reads no BMP resolution: its header holds pixels per metre at 38 and 42).
+            Bitmap scanned = ColourPage(Color.Red);
+            scanned.SetResolution(7874 * 0.0254f, 7874 * 0.0254f);
+            using (Image image = Image.FromFile(Assert.Single(Save(Setting(SaveFormat.JPEG), scanned))))
+            {
+                Assert.Equal(new[] { 200f, 200f }, new[] { image.HorizontalResolution, image.VerticalResolution });
+            }
+            byte[] bmp = File.ReadAllBytes(Assert.Single(Save(Setting(SaveFormat.BMP), scanned)));
+            Assert.Equal(new[] { 200, 200 }, new[] { 38, 42 }.Select(at => (int)Math.Round(BitConverter.ToInt32(bmp, at) * 0.0254)));
+
             List<string> tiff = Save(Setting(SaveFormat.MultiTiff), pages);
             Assert.Single(tiff);
             using (Image image = Image.FromFile(tiff[0]))
