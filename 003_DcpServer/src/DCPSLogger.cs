@@ -9,6 +9,7 @@ namespace DcpServer
     {
         private static bool isInit = false;
         private static bool isTraceOn;
+        private static readonly object initLock = new object();
 
         /// <summary>
         /// Write a log message to a williting logger
@@ -46,6 +47,7 @@ namespace DcpServer
         /// </summary>
         private static void Init()
         {
+            lock (initLock)
             if (!isInit)
             {
                 isInit = true;
