@@ -1056,13 +1056,16 @@ namespace DcpServer
             /// </summary>
             internal Guid[] GetDestinationIDs(Guid destinationTypeId)
             {
-                // Unknown type ids give an empty array rather than null.
-                if (destinationTableEntries.ContainsKey(destinationTypeId))
+                lock (destinationTableEntries)
                 {
-                    return destinationTableEntries[destinationTypeId].ToArray();
-                }
+                    // Unknown type ids give an empty array rather than null.
+                    if (destinationTableEntries.ContainsKey(destinationTypeId))
+                    {
+                        return destinationTableEntries[destinationTypeId].ToArray();
+                    }
 
-                return new Guid[] { };
+                    return new Guid[] { };
+                }
             }
             #endregion
 
