@@ -45,6 +45,7 @@ namespace DcpServer {
 		System.Runtime.Remoting.Channels.Ipc.IpcServerChannel ipcChannel;
 		Dictionary< Guid, JobManagerImpl > jobManagers = new Dictionary< Guid, JobManagerImpl >();
         private List<PublishedJob> jobTable = new List<PublishedJob>();
+        private readonly object publishLock = new object();
 		JobReportImpl reporter = null;
 
         /// <summary>
@@ -219,8 +220,10 @@ namespace DcpServer {
 				    slizer.Serialize(rdStream, retVal);
 			    }
             }
-            catch
+            catch (Exception ex)
             {
+                Debug.WriteLine(ex);
+                throw;
             }
 		}
 
@@ -361,13 +364,21 @@ namespace DcpServer {
 						    ReportListenerManager.SendImmediatelyReport(entry.ScannerId, notificationType, report);
 					    }
 
-                        if (ShouldSendScannerConsumableWarning(entry))
+                        bool sendConsumableWarning;
+                        lock (scannerAssemblyKitInfo)
                         {
-                            int cVal = 0;
-                            if (int.TryParse(entry.GetProperty("ConsumableCount1"), out cVal))
+                            sendConsumableWarning = ShouldSendScannerConsumableWarning(entry);
+                            if (sendConsumableWarning)
                             {
-                                scannerAssemblyKitInfo[entry.ScannerId] = cVal;
+                                int cVal = 0;
+                                if (int.TryParse(entry.GetProperty("ConsumableCount1"), out cVal))
+                                {
+                                    scannerAssemblyKitInfo[entry.ScannerId] = cVal;
+                                }
                             }
+                        }
+                        if (sendConsumableWarning)
+                        {
                             string assemblySetReport = reporter.GenerateConsumableWarning(entry);
 
 	                        ReportListenerManager.SendImmediatelyReport(entry.ScannerId, DcpServer.Reporting.NotificationTypes.IMD_Consumable_Warning, assemblySetReport);
@@ -527,13 +538,16 @@ namespace DcpServer {
 			JobManagerImpl mgr = GetJobManager(scannerId);
                 Guid ticketId = Guid.NewGuid();
 				PublishedJob jobProperty = new PublishedJob(System.DateTime.Now,deviceUri,scannerId,jobId,ticketId);
-                int res = GetCurrentScanningProcess();
-                if (res >= MaxAllowedScanningProcess)
+                lock (publishLock)
                 {
-                    System.Diagnostics.Debug.WriteLine("Server Busy");
-                    return -1;
+                    int res = GetCurrentScanningProcess();
+                    if (res >= MaxAllowedScanningProcess)
+                    {
+                        System.Diagnostics.Debug.WriteLine("Server Busy");
+                        return -1;
+                    }
+                    AddJobEntry(jobProperty);
                 }
-                AddJobEntry(jobProperty);
 
 				try {
 					mgr.ExecuteJob(jobId,ticketId,deviceUri,jobParameter,this);
@@ -632,10 +646,17 @@ namespace DcpServer {
                 catch (Exception ex)
                 {
                     Debug.WriteLine(ex);
-                    if (File.Exists(tempFile))
+                }
+                finally
+                {
+                    try
                     {
-                        File.Delete(tempFile);
+                        if (File.Exists(tempFile))
+                        {
+                            File.Delete(tempFile);
+                        }
                     }
+                    catch { }
                 }
                 
             }
