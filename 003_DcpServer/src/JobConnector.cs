@@ -73,7 +73,7 @@ namespace DcpServer
                 byte[] result = null;
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    StreamWriter sw = new StreamWriter(ms, Encoding.UTF8);
+                    StreamWriter sw = new StreamWriter(ms, new UTF8Encoding(false));
                     DataContractSerializer dcs = new DataContractSerializer(typeof(ScannerInfo));
 
                     XmlTextWriter xw = new XmlTextWriter(sw);
