@@ -132,7 +132,11 @@ namespace DcpServer
         /// <returns></returns>
         internal JobInfo GetJobInfo(Guid jobId)
         {
-            ProjectInfo projectInfo = this.projects.Find(delegate(ProjectInfo p) { return p.Uid == jobId; });
+            ProjectInfo projectInfo;
+            lock (this.projects)
+            {
+                projectInfo = this.projects.Find(delegate(ProjectInfo p) { return p.Uid == jobId; });
+            }
 
             if (projectInfo != null)
             {
