@@ -32,10 +32,23 @@ namespace Mivolix.Action
             // The depth of the parent's start element. Its end element sits at the same depth,
             // which is how the loop recognizes the end; the Read below moves to the first child.
             int currentDepth = reader.Depth;
+            if (reader.IsEmptyElement)
+            {
+                // A self-closing element has no children and no separate end element.
+                reader.Read();
+                return;
+            }
             reader.Read();
 
             while (true)
             {
+                // An element with no children is already at its end element here.
+                if (currentDepth == reader.Depth && reader.NodeType == XmlNodeType.EndElement && reader.Name.Equals(elementName))
+                {
+                    reader.ReadEndElement();
+                    return;
+                }
+
                 // Each handler must move the reader past its own element, because the loop
                 // advances only through handlers or Skip. Unregistered names, such as whitespace
                 // nodes with an empty Name, are skipped.
