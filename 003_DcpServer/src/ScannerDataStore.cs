@@ -305,7 +305,7 @@ namespace DcpServer
                 // An iterator, so the folder is scanned again on each enumeration. An absent base
                 // folder yields nothing, and subfolders whose names do not parse as GUIDs are
                 // skipped.
-                string dir = GetScannerBaseFolder();
+                string dir = string.IsNullOrEmpty(scannerDir) ? GetScannerBaseFolder() : scannerDir;
                 if (Directory.Exists(dir))
                 {                                        
                     foreach (string subDir in Directory.GetDirectories(dir))
