@@ -35,9 +35,9 @@ namespace DcpServer
         /// </summary>
         private List<string> drivers = new List<string>() { "MIVOLIX DS-5500/6500/7500", "MIVOLIX DS-50000/60000/70000" };
         /// <summary>
-        /// The in-memory scanner list. Save and Remove change it under lock(scanners) and then
-        /// write the change to the data store, and the lookups return these same instances, not
-        /// copies.
+        /// The in-memory scanner list. Save writes to the data store and then changes it, Remove
+        /// changes it and then writes the change, both under lock(scanners), and the lookups
+        /// return these same instances, not copies.
         /// </summary>
         private List<ScannerInfo> scanners = new List<ScannerInfo>();
         /// <summary>
@@ -526,16 +526,16 @@ namespace DcpServer
                     // record becomes exactly what the caller passed.
                     if (scannerInfo.Id == scanners[i].Id)
                     {
-                        scanners[i] = scannerInfo;
                         WriteScannerInfo(scannerInfo);
+                        scanners[i] = scannerInfo;
                         return;
                     }
                 }
 
                 // An unknown Id is appended; this is how records made by Create and filled in by
                 // Connect enter the list.
-                scanners.Add(scannerInfo);
                 WriteScannerInfo(scannerInfo);
+                scanners.Add(scannerInfo);
             }
         }
 
@@ -624,7 +624,7 @@ namespace DcpServer
         {
             try
             {
-                // Truncation changes the given instance, which Save has already put in the list,
+                // Truncation changes the given instance, which Save then puts in the list,
                 // so memory and disk hold the same shortened values.
                 if (!string.IsNullOrEmpty(scannerInfo.LocationDescription) && scannerInfo.LocationDescription.Length > MaxStringLength)
                 {
@@ -638,7 +638,7 @@ namespace DcpServer
 
                 IDataStreamManager sdm = ScannerDataStoreManager.GetDataStreamManager();
                 // Replaces the scanner's scanner.xml. Any failure, serialization included, is
-                // swallowed, so Save returns normally while the list already holds the new record.
+                // passed on to Save before the list is changed.
                 using (StreamWriter sw = sdm.GetWritableStream(scannerInfo.Id, "scanner.xml", System.Text.Encoding.UTF8))
                 {
                     DataContractSerializer serializer = new DataContractSerializer(typeof(ScannerInfo));
@@ -650,23 +650,27 @@ namespace DcpServer
             }
             catch
             {
-                // suppress unexpected exceptions.
+                // pass failures on to the caller.
+                throw;
             }
         }
 
         private ScannerInfo FindScannerFromIP(IPAddress targetAddress)
         {
-            foreach (ScannerInfo info in scanners)
+            lock (scanners)
             {
-                IPAddress ret;
-                // Parsed addresses are compared as IPAddress values, so the same address written
-                // two ways, such as ::1 and 0:0:0:0:0:0:0:1, still matches. Entries holding host
-                // names are skipped.
-                if (IPAddress.TryParse(info.Address, out ret))
+                foreach (ScannerInfo info in scanners)
                 {
-                    if (ret.Equals(targetAddress))
+                    IPAddress ret;
+                    // Parsed addresses are compared as IPAddress values, so the same address written
+                    // two ways, such as ::1 and 0:0:0:0:0:0:0:1, still matches. Entries holding host
+                    // names are skipped.
+                    if (IPAddress.TryParse(info.Address, out ret))
                     {
-                        return info;
+                        if (ret.Equals(targetAddress))
+                        {
+                            return info;
+                        }
                     }
                 }
             }
