@@ -124,11 +124,14 @@ namespace DcpServer
 
         internal ScannerUserGroup GetGroup(Guid groupId)
         {
-            for (int i = 0; i < Count; i++)
+            lock (scannerUserGroup)
             {
-                if (scannerUserGroup[i].Id == groupId)
+                for (int i = 0; i < Count; i++)
                 {
-                    return scannerUserGroup[i];
+                    if (scannerUserGroup[i].Id == groupId)
+                    {
+                        return scannerUserGroup[i];
+                    }
                 }
             }
             return null;
