@@ -56,6 +56,20 @@ namespace Mivolix.Imaging.Filter
             this.raise_ProgressChanged(sender,e);
         }
 
+        private void ReleaseYdOcrEngine()
+        {
+            if (m_ydOcrEngine != null)
+            {
+                m_ydOcrEngine.ProgressChanged -= new ProgressChangedEventHandler(InternalProgressChanged);
+                IDisposable disposable = m_ydOcrEngine as IDisposable;
+                if (disposable != null)
+                {
+                    disposable.Dispose();
+                }
+                m_ydOcrEngine = null;
+            }
+        }
+
         // It is necessary to call dispose to cancel unless IImageFilter interface is used.
         // The filter needs to implement the dispose method to ensure the termination process is carried out.
         protected virtual void Dispose(bool disposing)
@@ -183,9 +197,10 @@ namespace Mivolix.Imaging.Filter
                             // If CreateInstance returns null, the next line throws
                             // NullReferenceException, which is swallowed below. m_ydOcrEngine is
                             // then left null and the mode stays unchanged.
+                            ReleaseYdOcrEngine();
                             m_ydOcrEngine = (IImageFilter)assem.CreateInstance("Mivolix.DocumentCapture.Engine.NuOCREngine");
-                            // A previously loaded engine is replaced here without being
-                            // unsubscribed or disposed.
+                            // A previously loaded engine is unsubscribed and disposed before
+                            // being replaced here.
                             m_ydOcrEngine.ProgressChanged += new ProgressChangedEventHandler(InternalProgressChanged);
                             m_engineMode = EngineMode.MultiLangugeOcr;
                         }
@@ -196,6 +211,7 @@ namespace Mivolix.Imaging.Filter
                         Assembly assem = Assembly.LoadFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "YdOcrEngine.dll"));
                         if (assem != null)
                         {
+                            ReleaseYdOcrEngine();
                             m_ydOcrEngine = (IImageFilter)assem.CreateInstance("Mivolix.DocumentCapture.Engine.YdOCREngine");
                             m_ydOcrEngine.ProgressChanged += new ProgressChangedEventHandler(InternalProgressChanged);
                             m_engineMode = EngineMode.MultiLangugeOcr;
