@@ -209,6 +209,7 @@ namespace DocumentCaptureCore
                 }
                 catch (IOException)
                 {
+                    resultCode = ScanResult.Failure;
                 }
                 catch (System.Security.SecurityException)
                 {
