@@ -45,14 +45,15 @@ namespace JobCore
         public void Load(IniDocument document, string sectionName)
         {
             this.DetectAllArea = document.GetValueAsInt(sectionName, "DetectAllArea", 1) != 0;
-            this.TargetType = (BarcodeType)document.GetValueAsInt(sectionName, "TargetType", 0);
+            BarcodeSetting defaults = new BarcodeSetting();
+            this.TargetType = (BarcodeType)document.GetValueAsInt(sectionName, "TargetType", (int)defaults.TargetType);
             this.ShowConfirmationDialog = document.GetValueAsInt(sectionName, "ShowConfirmationDialog", 0) != 0;
             this.TargetArea = RectangleF.Empty;
 
-            float x = (float)document.GetValueAsDouble(sectionName, "TargetArea.X", 0);
-            float y = (float)document.GetValueAsDouble(sectionName, "TargetArea.Y", 0);
-            float width = (float)document.GetValueAsDouble(sectionName, "TargetArea.Width", 0);
-            float height = (float)document.GetValueAsDouble(sectionName, "TargetArea.Height", 0);
+            float x = (float)document.GetValueAsDouble(sectionName, "TargetArea.X", defaults.TargetArea.X);
+            float y = (float)document.GetValueAsDouble(sectionName, "TargetArea.Y", defaults.TargetArea.Y);
+            float width = (float)document.GetValueAsDouble(sectionName, "TargetArea.Width", defaults.TargetArea.Width);
+            float height = (float)document.GetValueAsDouble(sectionName, "TargetArea.Height", defaults.TargetArea.Height);
             this.TargetArea = new RectangleF(x, y, width, height);
         }
 
@@ -68,7 +69,7 @@ namespace JobCore
         /// <param name="rootKey">ルートキーを指定します。</param>
         public void Load(string fileName, string rootKey)
         {
-            LoadWithKey(fileName, rootKey + "." + KeyName);
+            LoadWithKey(fileName, string.IsNullOrEmpty(rootKey) ? KeyName : rootKey + "." + KeyName);
         }
 
         public void Save(string fileName)
