@@ -189,6 +189,7 @@ namespace JobCore {
 
 			}
 			catch (Exception) {
+				return;
 			}
 
 			int barcodeIndex = 0;
