@@ -54,6 +54,8 @@ namespace JobCore {
 			ScanSettingFile = string.Empty;
 			Predefined = pi.Predefined;
 			CmdOption = pi.CmdOption;
+			AppRegKey = pi.AppRegKey;
+			AppExeName = pi.AppExeName;
 			IconFile = pi.IconFile;
 			ShowFlag = pi.ShowFlag;
 			DeleteFileAfterSent = pi.DeleteFileAfterSent;
@@ -201,12 +203,14 @@ namespace JobCore {
 				}
 
 				// A missing key gives null and a missing value gives the empty default, and
-				// File.Exists is false for both; only SecurityException is caught here.
+				// File.Exists is false for both; SecurityException and ArgumentException are caught here.
 				string appPath = (string) Microsoft.Win32.Registry.GetValue(reguri, valuename, string.Empty);
 
 				return System.IO.File.Exists(appPath);
 			}
 			catch (System.Security.SecurityException) {
+			}
+			catch (ArgumentException) {
 			}
 
 			return false;
