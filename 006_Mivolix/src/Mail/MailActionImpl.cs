@@ -113,6 +113,7 @@ namespace Mivolix.Mail
         public event ProgressChangedEventHandler ProgressChanged
         {
 	        add {
+		        instance.ProgressChanged += value;
 		        ProgressChangedEventHandler handler = this._ProgressChanged;
 		        ProgressChangedEventHandler handler2;
 		        // Lock-free update: take a snapshot, build the new list from it, and publish it
@@ -127,6 +128,7 @@ namespace Mivolix.Mail
 		        }while ((handler != handler2));
 	        }
 	        remove {
+		        instance.ProgressChanged -= value;
 		        ProgressChangedEventHandler handler = this._ProgressChanged;
 		        ProgressChangedEventHandler handler2;
 		        do {
