@@ -282,7 +282,7 @@ namespace DocumentCapture.Core
         /// <summary>
         /// Creates the directory only when the file doesn't exist yet, then overwrites the whole
         /// file. Every section gets a header, including RootSectionKey, in dictionary enumeration
-        /// order. An IOException ends the write without reaching the caller.
+        /// order. An IOException ends the write and is passed on to the caller.
         /// </summary>
         public void Save(string fileName)
         {
@@ -311,6 +311,7 @@ namespace DocumentCapture.Core
             }
             catch (IOException)
             {
+                throw;
             }
         }
 
