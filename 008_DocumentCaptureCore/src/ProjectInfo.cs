@@ -141,6 +141,8 @@ namespace DocumentCapture.Core
 			this.ScanSettingFile = string.Empty;
 			this.Predefined = pi.Predefined;
 			this.CmdOption = pi.CmdOption;
+			this.AppRegKey = pi.AppRegKey;
+			this.AppExeName = pi.AppExeName;
 			this.IconFile = pi.IconFile;
 			this.ShowFlag = pi.ShowFlag;
 			this.DeleteFileAfterSent = pi.DeleteFileAfterSent;
