@@ -61,7 +61,7 @@ namespace DocumentCapture.Core
                 }
                 // The support folder sits in the same directory as the job file and is named by
                 // the Uid in its default hyphenated form.
-                return Path.GetDirectoryName(ProjectFile) + Path.DirectorySeparatorChar + Uid.ToString();
+                return Path.Combine(Path.GetDirectoryName(ProjectFile), Uid.ToString());
             }
         }
 
@@ -100,7 +100,7 @@ namespace DocumentCapture.Core
             document.SetValueAsString(LaunchKey, "ProjectUid", Uid.ToString());
             // When Action is set, this ActionID is overwritten below with NoActionId (-1), and the
             // action is identified by its Uid and TypeId under the event section instead.
-            document.SetValueAsInt(LaunchKey, "ActionID", Action.Id);
+            document.SetValueAsInt(LaunchKey, "ActionID", Action != null ? Action.Id : NoActionId);
             // The type mask is stored as text built by ProjectUtility.CreateHexString.
             document.SetValueAsString(LaunchKey, "ProjectType", ProjectUtility.CreateHexString(ProjectTypeMask));
             document.SetValueAsString(LaunchKey, "ProjectVersion", "3.0");
