@@ -167,10 +167,10 @@ namespace DocumentCapture.Core
                 return path;
             }
 
-            // A path that is not an existing file is rebuilt by expanding its directory
+            // A path that is not an existing file or folder is rebuilt by expanding its directory
             // recursively and adding the file name back. A path with no directory part, or one
             // that Path rejects with ArgumentException, comes back unchanged.
-            if (!File.Exists(path))
+            if (!File.Exists(path) && !Directory.Exists(path))
             {
                 try
                 {
@@ -190,7 +190,7 @@ namespace DocumentCapture.Core
             {
                 // drive letter
                 string root = Path.GetPathRoot(path);
-                // For an existing file, each part after the root is matched in its parent folder
+                // For an existing file or folder, each part after the root is matched in its parent folder
                 // with GetFileSystemInfos, whose FullName gives the long form, e.g.
                 // C:\PROGRA~1\a.txt becomes C:\Program Files\a.txt. If a part matches no entry or
                 // several, the input is returned unchanged.
@@ -276,7 +276,7 @@ namespace DocumentCapture.Core
             }
             if (path.StartsWith(personalDir, StringComparison.OrdinalIgnoreCase))
             {
-                path = path.Replace(personalDir, environmentaValiable);
+                path = environmentaValiable + path.Substring(personalDir.Length);
             }
             return path;
         }
@@ -306,7 +306,7 @@ namespace DocumentCapture.Core
             {
                 if (path.StartsWith(tempDir, StringComparison.OrdinalIgnoreCase))
                 {
-                    path = path.Replace(tempDir, "%TEMP%");
+                    path = "%TEMP%" + path.Substring(tempDir.Length);
                 }
             }
             return path;

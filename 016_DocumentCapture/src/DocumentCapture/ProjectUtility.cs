@@ -190,10 +190,10 @@ namespace DocumentCapture
                 // Null or empty input is returned as given.
                 return path;
             }
-            else if (!File.Exists(path))
+            else if (!File.Exists(path) && !Directory.Exists(path))
             {
-                // For a path that File.Exists rejects, the parent is resolved recursively and the
-                // last name is appended. The recursion stops at a root, whose parent is empty.
+                // For a path that is neither a file nor a folder, the parent is resolved recursively
+                // and the last name is appended. The recursion stops at a root, whose parent is empty.
                 try
                 {
                     string parentDir = Path.GetDirectoryName(path);
@@ -318,7 +318,7 @@ namespace DocumentCapture
             {
                 if (path.StartsWith(tempDir, StringComparison.OrdinalIgnoreCase))
                 {
-                    path = path.Replace(tempDir, "%TEMP%");
+                    path = "%TEMP%" + path.Substring(tempDir.Length);
                 }
             }
             return path;
