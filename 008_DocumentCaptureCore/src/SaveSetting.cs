@@ -221,6 +221,8 @@ namespace DocumentCapture.Core
                     return ".tif";
                 case SaveFormat.PDF:
                     return ".pdf";
+                case SaveFormat.PNG:
+                    return ".png";
                 default:
                     return string.Empty;
             }
