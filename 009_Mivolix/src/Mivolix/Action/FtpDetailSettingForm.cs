@@ -167,8 +167,15 @@ namespace Mivolix.Action
         /// </summary>
         private void CheckButton_Click(object sender, EventArgs e)
         {
-            FtpActionImpl impl = this.CreateAction();
-            if (impl.TestConnection())
+            FtpActionImpl impl = null;
+            try
+            {
+                impl = this.CreateAction();
+            }
+            catch (UriFormatException)
+            {
+            }
+            if ((impl != null) && impl.TestConnection())
             {
                 MessageBox.Show(this, LocalizedStrings.r(), LocalizedStrings.s(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
