@@ -152,25 +152,32 @@ namespace Mivolix.DocumentCapture.Action.Print
             {
                 using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Printer"))
                 {
-                    // The dictionary is assigned before enumeration starts, so if Get throws
-                    // part-way, the partial map stays cached and the null check above prevents any
-                    // retry.
-                    this.printerDriverDict = new Dictionary<string, string>();
-                    foreach (var printer in searcher.Get())
+                    // The dictionary is assigned only after enumeration completes, so if Get
+                    // throws part-way, nothing is cached and a later call retries.
+                    Dictionary<string, string> driverDict = new Dictionary<string, string>();
+                    using (System.Management.ManagementObjectCollection results = searcher.Get())
                     {
-                        try
+                        foreach (var printer in results)
                         {
-                            // The indexer assignment keeps the last driver for a repeated name
-                            // instead of throwing. A printer whose properties cannot be read or
-                            // cast is skipped by the catch.
-                            string key = (string)printer["Name"];
-                            this.printerDriverDict[key] = (string)printer["DriverName"];
-                        }
-                        catch (Exception)
-                        {
-                            // 情報を取得できないプリンタは無視して、次のプリンタの処理を続ける
+                            using (printer)
+                            {
+                                try
+                                {
+                                    // The indexer assignment keeps the last driver for a repeated name
+                                    // instead of throwing. A printer whose properties cannot be read or
+                                    // cast is skipped by the catch.
+                                    string key = (string)printer["Name"];
+                                    driverDict[key] = (string)printer["DriverName"];
+                                }
+                                catch (Exception)
+                                {
+                                    // 情報を取得できないプリンタは無視して、次のプリンタの処理を続ける
+                                }
+                            }
                         }
                     }
+
+                    this.printerDriverDict = driverDict;
                 }
             }
         }
@@ -305,7 +312,7 @@ namespace Mivolix.DocumentCapture.Action.Print
                 }
             }
 
-            this.hasInit = true;
+            this.hasInit = this.printerDriverDict != null;
         }
 
         /// <summary>
