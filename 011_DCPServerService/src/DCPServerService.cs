@@ -79,8 +79,8 @@ namespace DCPServerService
         }
 
         /// <summary>
-        /// Steps run in order, and the first exception skips all later steps. It is only logged, so
-        /// OnStart still returns normally and the service counts as started.
+        /// Steps run in order, and the first exception skips all later steps. It is logged and
+        /// rethrown, so the service does not count as started.
         /// </summary>
         protected override void OnStart(string[] args)
         {
@@ -118,14 +118,17 @@ namespace DCPServerService
             catch (System.ServiceProcess.TimeoutException te)
             {
                 DCPSLogger.WriteLine("System faulted:" + te.ToString());
+                throw;
             }
             catch (CommunicationException ce)
             {
                 DCPSLogger.WriteLine("System faulted:" + ce.ToString());
+                throw;
             }
             catch (Exception e)
             {
                 DCPSLogger.WriteLine("System faulted:" + e.ToString());
+                throw;
             }
         }
         /// <summary>
@@ -209,14 +212,15 @@ namespace DCPServerService
 
         /// <summary>
         /// Stops the current scheduler, which can take up to about 30 seconds, then builds a new
-        /// one from the current groups. A Guid sender marks the changed group, and that group alone
-        /// gets fresh start dates. Any other sender gives Guid.Empty, so every group keeps its
-        /// saved dates.
+        /// one from the current groups; if that fails, the stopped one starts again. A Guid sender
+        /// marks the changed group, and that group alone gets fresh start dates. Any other sender
+        /// gives Guid.Empty, so every group keeps its saved dates.
         /// </summary>
         void Schedular_UserGroupChanged(object sender, EventArgs e)
         {
             try
             {
+                DcpsEventScheduler oldScheduler = reportScheduler;
                 if (reportScheduler != null)
                 {
                     reportScheduler.Stop();
@@ -228,7 +232,14 @@ namespace DCPServerService
                 {
                     changedGroupId = (Guid)sender;
                 }
-                CreateReportSchedular(changedGroupId);
+                try
+                {
+                    CreateReportSchedular(changedGroupId);
+                }
+                catch
+                {
+                    reportScheduler = oldScheduler;
+                }
                 reportScheduler.Start();
 
             }
