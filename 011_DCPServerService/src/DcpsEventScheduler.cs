@@ -4,7 +4,8 @@
  * for system errors. Tasks are added and removed under a lock on the task list. The thread holds
  * that same lock while it calls OnPeriod, so a registration waits until the current pass ends.
  * Start creates the thread only when none exists. Stop raises the cancel flag, waits for the
- * thread to end and then drops the thread reference, so a later Start creates a fresh thread.
+ * thread to end and, once it has ended, drops the thread reference, so a later Start creates a
+ * fresh thread.
  */
 namespace DCPServerService
 {
@@ -96,7 +97,7 @@ namespace DCPServerService
                     CancelRequested = true;//한번더 설정함.
                     timerCount++;
                 }
-                if (taskThread != null)
+                if (taskThread != null && !taskThread.IsAlive)
                 {
                     // Clearing the reference lets the next Start create a new thread.
                     taskThread = null;
@@ -125,8 +126,8 @@ namespace DCPServerService
         }
         protected void DoTask()
         {
-            // The whole loop is inside one try. An exception from OnPeriod ends the thread, and
-            // the thread reference stays set until Stop clears it.
+            // The whole loop is inside one try. An exception from one OnPeriod call is caught so
+            // the loop goes on with the other tasks and later passes.
             try
             {
                 int checkErrorsLoopTime = 0;
@@ -139,7 +140,13 @@ namespace DCPServerService
                         {
                             // Each pass gives every task the same time stamp, with the widest
                             // possible window.
-                            t.OnPeriod(now, TimeSpan.MaxValue);
+                            try
+                            {
+                                t.OnPeriod(now, TimeSpan.MaxValue);
+                            }
+                            catch
+                            {
+                            }
                         }
                     }
                     Thread.Sleep(1000);
