@@ -131,13 +131,17 @@ namespace DCPServerService
                         }
                     }
                     // Clamps the scheduled day to the month's length. With Day 31 and a due date
-                    // in a 28-day February, ToDate is the 28th and FromDate the 28th of January.
+                    // in a 28-day February, ToDate is the 28th and FromDate the 31st of January.
                     // The next pass gives ToDate on the 31st of March and FromDate on the 28th of
-                    // February.
+                    // February, and stops while that ToDate still lies in the future.
                     int daysInMonth = GetDaysInMonth(checkDateTime.Year, checkDateTime.Month);
                     int day = Math.Min(scheduleInfo.Day, daysInMonth);
                     this.ToDate = new DateTime(checkDateTime.Year, checkDateTime.Month, day, this.scheduleInfo.Hour, 0, 0, DateTimeKind.Local);
-                    this.FromDate = this.ToDate.AddMonths(-1);
+                    if (this.ToDate > dateTimeLocal)
+                    {
+                        break;
+                    }
+                    this.FromDate = this.lastScheduledDateUtc.ToLocalTime();
                     Run();
                     this.lastScheduledDateUtc = this.ToDate.ToUniversalTime(); ;
                     SaveLastScheduledDate();

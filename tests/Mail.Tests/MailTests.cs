@@ -229,6 +229,32 @@ namespace Mail.Tests
             }
         }
 
+        private class Periods : DCPServerService.IReportLogListener
+        {
+            public readonly List<string> Sent = new List<string>();
+            public DCPServerService.ReportTask Task;
+
+            public void Send(object data)
+            {
+                Sent.Add(Task.FromDate.ToString("MM-dd") + ".." + Task.ToDate.ToString("MM-dd"));
+            }
+        }
+
+        [Fact]
+        public void MonthlyReportsOnDay31FollowOneAnotherWhenTheyAreDue()
+        {
+            // Last reported on the 31st of January at 9; February's report ends on the 28th.
+            ScheduleInfo schedule = new ScheduleInfo { NotificationScheduleType = ScheduleType.Monthly, Day = 31, Hour = 9 };
+            DCPServerService.ReportTask task = new DCPServerService.ReportTask(Guid.NewGuid(), new DateTime(2026, 1, 31, 9, 0, 0, DateTimeKind.Local).ToUniversalTime(), schedule, null, new int[0]);
+            Periods periods = new Periods { Task = task };
+            task.AddLogListener(periods);
+
+            task.OnPeriod(new DateTime(2026, 3, 28, 10, 0, 0), TimeSpan.MaxValue);
+            Assert.Equal(new[] { "01-31..02-28" }, periods.Sent);
+            task.OnPeriod(new DateTime(2026, 3, 31, 10, 0, 0), TimeSpan.MaxValue);
+            Assert.Equal(new[] { "01-31..02-28", "02-28..03-31" }, periods.Sent);
+        }
+
         [Fact]
         public void DiskWarningIsMailedOnceADay()
         {
