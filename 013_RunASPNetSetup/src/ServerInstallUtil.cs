@@ -350,14 +350,14 @@ namespace RunASPNetSetup
             string filename = "\"" + Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                 "iisInstall.inf") + "\"";
             Logger.Write("RunIISConfigOn2k3");
-            Logger.Write(filename + " " + File.Exists(filename));
+            Logger.Write(filename + " " + File.Exists(filename.Trim('"')));
             using (Process p = new Process())
             {
                 //start the process
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.FileName = "sysocmgr.exe";
-                p.StartInfo.Arguments = "/i:%windir%\\inf\\sysoc.inf /u:" + filename;
+                p.StartInfo.Arguments = Environment.ExpandEnvironmentVariables("/i:%windir%\\inf\\sysoc.inf /u:") + filename;
                 p.StartInfo.RedirectStandardError = true;
                 p.StartInfo.RedirectStandardOutput = true;
                 p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
@@ -954,6 +954,7 @@ namespace RunASPNetSetup
         public static string GetRemoteUrlOnIIS7(string siteName, string applicationName)
         {
             int port = 80;
+            string scheme = "http";
             using (Microsoft.Web.Administration.ServerManager serverMgr = new Microsoft.Web.Administration.ServerManager())
             {
                 var site = serverMgr.Sites.Where(s => s.Name == siteName).Single();
@@ -962,6 +963,7 @@ namespace RunASPNetSetup
                     if (bind.IsIPPortHostBinding)
                     {
                         port = bind.EndPoint.Port;
+                        scheme = bind.Protocol;
                         if (bind.EndPoint.Address.ToString() != "0.0.0.0")
                         {
                             // EndPoint.ToString gives address:port, so the port appears in this
@@ -982,11 +984,11 @@ namespace RunASPNetSetup
                 // stays 80 and is omitted from the URL.
                 if (port == 80)
                 {
-                    return "http://" + GetSelfAddress() + vdir2.Path + applicationName;
+                    return scheme + "://" + GetSelfAddress() + vdir2.Path + applicationName;
                 }
                 else
                 {
-                    return "http://" + GetSelfAddress() + ":" + port.ToString(System.Globalization.CultureInfo.InvariantCulture) + vdir2.Path + applicationName;
+                    return scheme + "://" + GetSelfAddress() + ":" + port.ToString(System.Globalization.CultureInfo.InvariantCulture) + vdir2.Path + applicationName;
                 }
             }
 
