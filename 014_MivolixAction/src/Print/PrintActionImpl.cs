@@ -401,14 +401,15 @@ namespace Mivolix.Action.Print
             {
                 if (!isImageInit)
                 {
-                    // If reading fails, the error is ignored here and the decoder's PageCount and
-                    // GetImage decide what happens next.
+                    // If reading fails, the error is passed on to the caller with its original
+                    // cause.
                     try
                     {
                         decoder.ReadFile(FileName);
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
 
                     // The PDF is decoded only once per instance; later calls reuse the decoder and
@@ -1182,6 +1183,7 @@ namespace Mivolix.Action.Print
 
 		        ValidatePrinter();
 
+		        printDocument.PrintPage -= pd_PrintPage;
 		        printDocument.PrintPage += pd_PrintPage;
 
 		        // The printer is chosen before any DEVMODE data is applied, so the stored driver
