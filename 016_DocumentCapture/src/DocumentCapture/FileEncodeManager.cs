@@ -960,7 +960,7 @@ namespace DocumentCapture
             fgn.FileBaseIndex = fileIndex;
             // Everything before this page now counts as written, so the next run's encoder
             // progress starts from here.
-            prevProgress = (double)(fileIndex + 1) / sources.Count;
+            prevProgress = (double)fileIndex / sources.Count;
         }
 
         /// <summary>
@@ -1070,7 +1070,7 @@ namespace DocumentCapture
             }
             else
             {
-                return "\"" + prop + "\",";
+                return "\"" + prop.Replace("\"", "\"\"") + "\",";
             }
         }
 
