@@ -355,8 +355,8 @@ namespace DocumentCapture
         /// <param name="fileName">ファイル名</param>
         public void Save(string fileName)
         {
-            // Only IOException is caught, and it is swallowed so the method simply returns; other
-            // exceptions such as UnauthorizedAccessException reach the caller.
+            // IOException is passed on to the caller, as are other exceptions such as
+            // UnauthorizedAccessException.
             try
             {
                 // The folder is created only for a new file; an existing file is overwritten in
@@ -386,6 +386,7 @@ namespace DocumentCapture
             }
             catch (IOException)
             {
+                throw;
             }
         }
 
