@@ -268,12 +268,12 @@ namespace DocumentCapture
 			try 
 			{
 				// Any failure while processing the image, including a failed cast to Bitmap, is
-				// swallowed, and the loop below still reads whatever properties the filter
-				// reports.
+				// swallowed, and the page gets no properties from this filter.
 				filter.ProcessImage((Bitmap) this.imageDatabase.GetImage(imageIndex));
 			} 
 			catch (Exception)
 			{
+				return;
 			}
 
 			int imageCount = 0;
