@@ -113,6 +113,8 @@ namespace DocumentCapture
       ScanSettingFile = string.Empty;
       Predefined = pi.Predefined;
       CmdOption = pi.CmdOption;
+      AppRegKey = pi.AppRegKey;
+      AppExeName = pi.AppExeName;
       IconFile = pi.IconFile;
       ShowFlag = pi.ShowFlag;
       DeleteFileAfterSent = pi.DeleteFileAfterSent;
