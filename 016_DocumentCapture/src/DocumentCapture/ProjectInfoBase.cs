@@ -100,8 +100,8 @@ namespace DocumentCapture
                     throw new InvalidOperationException();
                 }
                 string directory =
-                    Path.GetDirectoryName(this.ProjectFile) + Path.DirectorySeparatorChar +
-                    this.Uid.ToString();
+                    Path.Combine(Path.GetDirectoryName(this.ProjectFile),
+                    this.Uid.ToString());
 
                 return directory;
             }
@@ -154,7 +154,7 @@ namespace DocumentCapture
         protected virtual void SaveProperties(IniDocument document) {
             document.SetValueAsInt(LaunchKey, "ProjectID", Id);
             document.SetValueAsString(LaunchKey, "ProjectUid", Uid.ToString());
-            document.SetValueAsInt(LaunchKey, "ActionID", Action.Id);
+            document.SetValueAsInt(LaunchKey, "ActionID", Action != null ? Action.Id : NoActionId);
             // The type mask is stored as the text returned by ProjectUtility.CreateHexString.
             document.SetValueAsString(LaunchKey, "ProjectType", ProjectUtility.CreateHexString(ProjectTypeMask));
 
