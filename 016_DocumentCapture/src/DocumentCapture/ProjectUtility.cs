@@ -288,7 +288,7 @@ namespace DocumentCapture
             // ignores case.
             if (path.StartsWith(folderPath, StringComparison.OrdinalIgnoreCase))
             {
-                path = path.Replace(folderPath, environmentaValiable);
+                path = environmentaValiable + path.Substring(folderPath.Length);
             }
             return path;
         }
