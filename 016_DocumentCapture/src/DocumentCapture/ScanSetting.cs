@@ -464,10 +464,14 @@ namespace DocumentCapture
         /// <param name="profilePath">設定ファイルのパス</param>
         private void SaveCustomDSData(string profilePath)
         {
-            // A null or empty CustomDSData writes no file and leaves any existing one at this path
-            // untouched.
+            // A null or empty CustomDSData writes no file and removes any existing one at this
+            // path.
             if (String.IsNullOrEmpty(CustomDSData))
             {
+                if (File.Exists(profilePath))
+                {
+                    File.Delete(profilePath);
+                }
                 return;
             }
             try
@@ -481,6 +485,7 @@ namespace DocumentCapture
             }
             catch (IOException)
             {
+                throw;
             }
         }
 
