@@ -314,6 +314,10 @@ namespace DocumentCaptureCore
                     }
                 }
             }
+            catch (InvalidOperationException)
+            {
+                // ignored.
+            }
             catch (IOException)
             {
                 // ignored.
