@@ -332,9 +332,11 @@ namespace DocumentCaptureCore
       }
       catch (IOException)
       {
+        resultCode = ScanResult.Failure;
       }
       catch (System.Security.SecurityException)
       {
+        resultCode = ScanResult.Failure;
       }
       finally
       {
