@@ -58,7 +58,7 @@ namespace DocumentCaptureCore
                         // relativeDir stays empty and no property is set.
                         if (fileFolder.Length > saveFolder.Length)
                         {
-                            relativeDir = fileFolder.Substring(saveFolder.Length + 1, fileFolder.Length - saveFolder.Length - 1);
+                            relativeDir = fileFolder.Substring(saveFolder.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                         }
 
                         if (!string.IsNullOrEmpty(relativeDir))
@@ -258,6 +258,7 @@ namespace DocumentCaptureCore
                     encodeManager2 = DoSave(device.ModelId, pi.Id, pi.ScanProfile.SaveSettings2, saveProgressHandler, imageDb2, fileNameRequiredDelegate, 1);
 
                     List<TargetFileInfo> targets = CreateTargetFileInfo(encodeManager1, pi.ScanProfile.SaveSettings);
+                    targets.AddRange(CreateTargetFileInfo(encodeManager2, pi.ScanProfile.SaveSettings2));
 
                     ProgressChangedEventHandler actionProgressHandler = null;
                     if (progressCallback != null)
