@@ -45,10 +45,23 @@ namespace Mivolix.Core
 			// The depth of the start element is kept so the loop ends only at this element's own
 			// end tag, not at a nested end tag with the same name.
 			int depth = reader.Depth;
+			if (reader.IsEmptyElement)
+			{
+				// A self-closing element has no children and no separate end element.
+				reader.Read();
+				return;
+			}
 			reader.Read();
 
 			while (true)
 			{
+				// An element with no children is already at its end element here.
+				if (depth == reader.Depth && reader.NodeType == XmlNodeType.EndElement && reader.Name.Equals(elementName))
+				{
+					reader.ReadEndElement();
+					break;
+				}
+
 				// A callback must move the reader past its element; otherwise the loop only moves
 				// forward when a name is not in the dictionary.
 				if (readerDictionary.ContainsKey(reader.Name))
