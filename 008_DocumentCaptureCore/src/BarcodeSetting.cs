@@ -19,7 +19,8 @@ namespace DocumentCapture.Core
         private bool detectAllArea;
 
         /// <summary>
-        /// These defaults apply only to settings made in code. A load replaces every one of them.
+        /// These defaults apply to settings made in code, and a load falls back on them for the
+        /// keys that the section lacks.
         /// </summary>
         public BarcodeSetting()
         {
@@ -58,8 +59,8 @@ namespace DocumentCapture.Core
         }
 
         /// <summary>
-        /// Skips the defaults above. A missing file or section leaves DetectAllArea true,
-        /// TargetType zero and everything else false or zero, because those are Load's fallbacks.
+        /// A missing file or section leaves the defaults above and ShowConfirmationDialog false,
+        /// because those are Load's fallbacks.
         /// </summary>
         public BarcodeSetting(string fileName)
         {
@@ -79,13 +80,14 @@ namespace DocumentCapture.Core
         public void Load(IniDocument document, string sectionName)
         {
             DetectAllArea = document.GetValueAsInt(sectionName, "DetectAllArea", 1) == 0 ? false : true;
-            TargetType = (BarcodeType)document.GetValueAsInt(sectionName, "TargetType", 0);
+            BarcodeSetting defaults = new BarcodeSetting();
+            TargetType = (BarcodeType)document.GetValueAsInt(sectionName, "TargetType", (int)defaults.TargetType);
             ShowConfirmationDialog = document.GetValueAsInt(sectionName, "ShowConfirmationDialog", 0) == 0 ? false : true;
             TargetArea = DcRectangleF.Empty;
-            float x = (float)document.GetValueAsDouble(sectionName, "TargetArea.X", 0);
-            float y = (float)document.GetValueAsDouble(sectionName, "TargetArea.Y", 0);
-            float width = (float)document.GetValueAsDouble(sectionName, "TargetArea.Width", 0);
-            float height = (float)document.GetValueAsDouble(sectionName, "TargetArea.Height", 0);
+            float x = (float)document.GetValueAsDouble(sectionName, "TargetArea.X", defaults.TargetArea.X);
+            float y = (float)document.GetValueAsDouble(sectionName, "TargetArea.Y", defaults.TargetArea.Y);
+            float width = (float)document.GetValueAsDouble(sectionName, "TargetArea.Width", defaults.TargetArea.Width);
+            float height = (float)document.GetValueAsDouble(sectionName, "TargetArea.Height", defaults.TargetArea.Height);
             TargetArea = new DcRectangleF(x, y, width, height);
         }
 
@@ -96,11 +98,12 @@ namespace DocumentCapture.Core
 
         /// <summary>
         /// Used by the two-argument constructor; for example, rootKey "Job1" reads section
-        /// "Job1.BarcodeSetting".
+        /// "Job1.BarcodeSetting", and an empty rootKey reads plain "BarcodeSetting", as Save
+        /// writes it.
         /// </summary>
         public void Load(string fileName, string rootKey)
         {
-            LoadWithKey(fileName, rootKey + "." + KeyName);
+            LoadWithKey(fileName, string.IsNullOrEmpty(rootKey) ? KeyName : rootKey + "." + KeyName);
         }
         public void Save(string fileName)
         {

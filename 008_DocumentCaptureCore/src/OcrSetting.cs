@@ -75,11 +75,12 @@ namespace DocumentCapture.Core
         }
 
         /// <summary>
-        /// For example, rootKey "Job1" reads section "Job1.OCRSetting".
+        /// For example, rootKey "Job1" reads section "Job1.OCRSetting", and an empty rootKey reads
+        /// plain "OCRSetting", as Save writes it.
         /// </summary>
         public void Load(string fileName, string rootKey)
         {
-            LoadWithKey(fileName, rootKey + "." + KeyName);
+            LoadWithKey(fileName, string.IsNullOrEmpty(rootKey) ? KeyName : rootKey + "." + KeyName);
         }
 
         private void LoadWithKey(string fileName, string saveKey)

@@ -41,7 +41,7 @@ namespace JobCore
         /// <param name="rootKey">ルートキーを指定します。</param>
         public void Load(string fileName, string rootKey)
         {
-            LoadWithKey(fileName, rootKey + "." + KeyName);
+            LoadWithKey(fileName, string.IsNullOrEmpty(rootKey) ? KeyName : rootKey + "." + KeyName);
         }
 
         private void LoadWithKey(string fileName, string saveKey)
