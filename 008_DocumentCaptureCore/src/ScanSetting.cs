@@ -286,8 +286,9 @@ namespace DocumentCapture.Core
             // the file next to the INI file.
             ExtProfilePath = Path.GetFileNameWithoutExtension(file) + ".ssf";
             iniDoc.SetValueAsString(AdvancedKey, "ExtProfilePath", ExtProfilePath);
-            // When CustomDSData is empty, no .ssf file is written but ExtProfilePath is still
-            // recorded; on load the file is then absent and CustomDSData stays null.
+            // When CustomDSData is empty, no .ssf file is written and an earlier one is removed, but
+            // ExtProfilePath is still recorded; on load the file is then absent and CustomDSData
+            // stays null.
             SaveCustomDSData(Path.Combine(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + ".ssf"));
 
             iniDoc.Save(file);
@@ -321,12 +322,16 @@ namespace DocumentCapture.Core
 
         /// <summary>
         /// Overwrites the file using the same system ANSI code page the loader assumes. An
-        /// IOException is dropped, so Save still goes on to write the INI file.
+        /// IOException is passed on, so Save stops before it writes the INI file.
         /// </summary>
         private void SaveCustomDSData(string profilePath)
         {
             if (string.IsNullOrEmpty(CustomDSData))
             {
+                if (File.Exists(profilePath))
+                {
+                    File.Delete(profilePath);
+                }
                 return;
             }
             try
@@ -336,7 +341,10 @@ namespace DocumentCapture.Core
                     sw.Write(CustomDSData);
                 }
             }
-            catch (IOException) { }
+            catch (IOException)
+            {
+                throw;
+            }
         }
 
         /// <summary>
