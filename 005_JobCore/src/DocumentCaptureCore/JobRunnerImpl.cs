@@ -73,15 +73,15 @@ namespace DocumentCaptureCore
                 {
                     string saveFolder = setting.GetSaveFolder();
                     string dir = Path.GetDirectoryName(file);
-                    // The Substring below skips saveFolder.Length + 1 characters from the start of
-                    // dir, so the subfolder is correct only when dir begins with saveFolder
-                    // followed by one separator character.
+                    // The Substring below skips saveFolder from the start of dir and then the
+                    // separators that follow it, so a save folder ending with a separator, such as
+                    // a drive root, gives the same subfolder.
                     if( dir.Contains( saveFolder ) )
                     {
                         string subfolder = string.Empty;
                         if (dir.Length > saveFolder.Length)
                         {
-                            subfolder = dir.Substring( saveFolder.Length + 1, dir.Length - saveFolder.Length - 1 );
+                            subfolder = dir.Substring( saveFolder.Length ).TrimStart( Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar );
                         }
                         if (!string.IsNullOrEmpty(subfolder))
                         {
