@@ -1,5 +1,5 @@
 /*
- * The runner library's own jobs (issue 12), each through its public calls: ImageDatabase (pages of
+ * The runner library's own jobs, each through its public calls: ImageDatabase (pages of
  * image files and a PDF, thumbnails, resolutions, sort and move), JobChannel between two processes,
  * AppGlobalSettings saved and loaded, and the file-name prompt deciding a save in FileEncodeManager.
  */
