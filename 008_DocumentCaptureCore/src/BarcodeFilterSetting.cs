@@ -21,11 +21,11 @@ namespace DocumentCapture.Core
         private static Guid typeId = new Guid("8F9CBC59-015E-4A28-86C2-00DC8C44B667");
         Mivolix.Imaging.Filter.IImageFilter filter;
 
-        BarcodeSetting bw;
+        BarcodeSetting barcodeSetting;
         public BarcodeSetting BarcodeSettings
         {
-          get { return bw; }
-          set { bw = value; }
+          get { return barcodeSetting; }
+          set { barcodeSetting = value; }
         }
 
         public BarcodeFilterSetting()

@@ -21,16 +21,16 @@ namespace DocumentCapture.Core
         /// <summary>
         /// 検知レベルを取得、設定する。(BlankPageDetectionLevel)
         /// </summary>
-        BlankPageDetectionLevel bz;
+        BlankPageDetectionLevel detectionLevel;
         public BlankPageDetectionLevel DetectionLevel
         {
           get
           {
-            return this.bz;
+            return this.detectionLevel;
           }
           set
           {
-            this.bz = value;
+            this.detectionLevel = value;
           }
         }
 

@@ -20,16 +20,16 @@ namespace DocumentCapture.Core
         private static Guid typeId = new Guid("1372EBA2-8927-4F88-88E6-77AF2395E300");
         Mivolix.Imaging.Filter.IImageFilter filter;
 
-        OcrSetting bx;
+        OcrSetting ocrSetting;
         public OcrSetting OcrSettings
         {
           get
           {
-            return this.bx;
+            return this.ocrSetting;
           }
           set
           {
-            this.bx = value;
+            this.ocrSetting = value;
           }
         }
 
