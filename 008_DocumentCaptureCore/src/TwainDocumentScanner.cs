@@ -194,7 +194,7 @@ namespace DocumentCapture.Core
     /// </summary>
     public interface IImageFilter
     {
-        void SetFilterProperty(string p, object p_2);
+        void SetFilterProperty(string name, object value);
     }
 
     /// <summary>

@@ -145,12 +145,12 @@ namespace Mivolix.Imaging.Filter
 
         //Implement progress condition notification event function
         //Regrettably, ProgressChanged cannot be overridden because GenerateEvent is set to false in FilterFactoryClass.cs
-        protected virtual void raise_ProgressChanged(object value0, ProgressChangedEventArgs value1)
+        protected virtual void raise_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             ProgressChangedEventHandler handler = ProgressChanged;
             if (!(handler == null))
             {
-                handler(value0, value1);
+                handler(sender, e);
             }
         }
         #endregion //IImageFilter member

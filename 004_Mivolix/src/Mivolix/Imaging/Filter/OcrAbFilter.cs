@@ -113,14 +113,14 @@ namespace Mivolix.Imaging.Filter
         //Implement progress condition notification event function
         //Regrettably, ProgressChanged cannot be overridden because GenerateEvent is set to false in the FilterFactoryClass.cs
 
-        protected virtual void raise_ProgressChanged(object value0, ProgressChangedEventArgs value1)
+        protected virtual void raise_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             // The handler is copied to a local first, so an unsubscribe between the null check and
             // the call cannot cause a null call.
             ProgressChangedEventHandler handler = ProgressChanged;
             if (handler != null)
             {
-                handler(value0, value1);
+                handler(sender, e);
             }
         }
         #endregion //IImageFilter member
