@@ -4,7 +4,6 @@ using System.Reflection;
 using Mivolix.DocumentCaptureCore.ImagingCore;
 using System.IO;
 using Mivolix.Imaging.Filter;
-using IBitmapImage = System.Drawing.Bitmap;
 
 namespace Mivolix.Imaging.Filter
 {
@@ -118,7 +117,7 @@ namespace Mivolix.Imaging.Filter
 
         #region IImageFilter member///
         //Pixel calculation and reconstruction, this filter processes one pixel or one line unless independent implementation is notified.
-        public virtual void ProcessImage(IBitmapImage bmp)
+        public virtual void ProcessImage(System.Drawing.Bitmap bmp)
         {
             // If multi-language mode is set but no engine was loaded, processing falls back to
             // OcrAbFilter.
