@@ -283,7 +283,7 @@ namespace DcpServer {
 				DCPSEventLogEntry entry = 
 					new DCPSEventLogEntry(DcpEventLogEntryType.Information,
 										  "Scanner",
-										  32769,
+										  (int)JobEventQualifies.StartSuccess,
 										  jobRecord.DeviceUri,
 										  jobRecord.ScannerId,
 										  jobRecord.JobId,
@@ -437,11 +437,11 @@ namespace DcpServer {
         /// <returns>NotificationTypes value.</returns>
         private static DcpServer.Reporting.NotificationTypes GetNotificationType(DCPSEventLogEntry entry) {
             DcpServer.Reporting.NotificationTypes notificationType = DcpServer.Reporting.NotificationTypes.None;
-            if (entry.EventQualifiers == 32771 || entry.EventQualifiers == 32770)
+            if (entry.EventQualifiers == (int)JobEventQualifies.EndError || entry.EventQualifiers == (int)JobEventQualifies.StartError)
             {
                 notificationType = DcpServer.Reporting.NotificationTypes.IMD_Job_Error;
             }
-            if (entry.EventQualifiers == 32772 || entry.EventQualifiers == 32769)
+            if (entry.EventQualifiers == (int)JobEventQualifies.EndSuccess || entry.EventQualifiers == (int)JobEventQualifies.StartSuccess)
             {
                 notificationType = DcpServer.Reporting.NotificationTypes.IMD_Job_Success;
             }
@@ -557,7 +557,7 @@ namespace DcpServer {
 					DCPSEventLogEntry evArgs = 
 						new DCPSEventLogEntry(DcpEventLogEntryType.Error,
 											  "Scanner",
-											  32770,
+											  (int)JobEventQualifies.StartError,
 											  deviceUri,
 											  scannerId,
 											  jobId,

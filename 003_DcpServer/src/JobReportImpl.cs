@@ -23,8 +23,8 @@ namespace DcpServer
         /// Event qualifier values that mark a job as ended with success or with an error; any other
         /// value gets no title and no page count.
         /// </summary>
-        private const int JobEndedSuccessQualifier = 32772;
-        private const int JobEndedErrorQualifier = 32771;
+        private const int JobEndedSuccessQualifier = (int)JobEventQualifies.EndSuccess;
+        private const int JobEndedErrorQualifier = (int)JobEventQualifies.EndError;
 
 		private DocumentCaptureServiceManager dcpsService;
         /// <summary>
