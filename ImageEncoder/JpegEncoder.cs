@@ -27,7 +27,7 @@ namespace Mivolix.Imaging.IO
             using (EncoderParameters parameters = new EncoderParameters(1))
             using (MemoryStream jpeg = new MemoryStream())
             {
-                parameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)GetSetting(QualityKey, 84));
+                parameters.Param[0] = new EncoderParameter(Encoder.Quality, GetSetting(QualityKey, 84));
                 bitmap.Save(jpeg, GetCodec(ImageFormat.Jpeg), parameters);
                 byte[] data = jpeg.ToArray();
                 // SOI, then APP0 "JFIF\0": units at 13 (1 = dots per inch), X and Y density at 14 and 16.

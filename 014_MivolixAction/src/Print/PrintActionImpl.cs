@@ -906,7 +906,7 @@ namespace Mivolix.Action.Print
 		{
 			// Defaults to one copy and a fresh Id for each instance; ReadXml replaces both when it
 			// loads stored settings.
-			Copies = (int)1;
+			Copies = 1;
 			Id = Guid.NewGuid();
 		}
 

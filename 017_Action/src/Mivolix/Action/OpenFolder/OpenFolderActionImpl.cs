@@ -266,7 +266,7 @@ namespace Mivolix.Action.OpenFolder
                         {
                             // Percent counts finished files and is truncated, so with 3 files it
                             // reports 33, 66, then 100.
-                            int percent = (int)(((double)(countFileList + 1) * 100) / (double)fileList.Count);
+                            int percent = (int)(((double)(countFileList + 1) * 100) / fileList.Count);
                             this.progressChanged(this, new ProgressChangedEventArgs(percent, Path.GetFileName( fileInfo.FileName)));
                         }
                         countFileList++;
