@@ -208,7 +208,7 @@ namespace Mail.Tests
         {
             // A job of today, after the period of the report.
             ScannerInfo scanner = SaveScanner();
-            smtp.Service.WriteLogEntry(new DCPSEventLogEntry(DcpEventLogEntryType.Information, "Scanner", 32772, scanner.Address, scanner.Id, Guid.NewGuid(), Guid.NewGuid(), string.Empty), false);
+            smtp.Service.WriteLogEntry(new DCPSEventLogEntry(DcpEventLogEntryType.Information, "Scanner", (int)JobEventQualifies.EndSuccess, scanner.Address, scanner.Id, Guid.NewGuid(), Guid.NewGuid(), string.Empty), false);
 
             // A group saved now has its last daily report a day back and its last weekly report,
             // on today's weekday, a week back; at hour 0 both periods are due at the next tick.
