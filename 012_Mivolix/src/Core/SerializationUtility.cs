@@ -55,7 +55,9 @@ namespace Mivolix.Core
 
 			while (true)
 			{
-				// An element with no children is already at its end element here.
+				// Stops at this element's own end element, which an element with no children reaches
+				// at once. ReadEndElement consumes the closing tag and leaves the reader on the node
+				// after it, ready for the caller.
 				if (depth == reader.Depth && reader.NodeType == XmlNodeType.EndElement && reader.Name.Equals(elementName))
 				{
 					reader.ReadEndElement();
@@ -75,14 +77,6 @@ namespace Mivolix.Core
 
 				if (reader.EOF)
 				{
-					break;
-				}
-
-				// ReadEndElement consumes the closing tag and leaves the reader on the node after
-				// it, ready for the caller.
-				if (depth == reader.Depth && reader.NodeType == XmlNodeType.EndElement && reader.Name.Equals(elementName))
-				{
-					reader.ReadEndElement();
 					break;
 				}
 			}

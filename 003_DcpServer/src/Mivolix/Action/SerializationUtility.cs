@@ -42,7 +42,8 @@ namespace Mivolix.Action
 
             while (true)
             {
-                // An element with no children is already at its end element here.
+                // Bail when back at the starting depth on this element's own end element, which
+                // an element with no children reaches at once; the end element is consumed.
                 if (currentDepth == reader.Depth && reader.NodeType == XmlNodeType.EndElement && reader.Name.Equals(elementName))
                 {
                     reader.ReadEndElement();
@@ -67,14 +68,6 @@ namespace Mivolix.Action
                 // call to Skip() should have thrown but was stopped by the EOF.
                 if (reader.EOF)
                 {
-                    return;
-                }
-
-                // Bail if back at the Depth we started at and have emptied 
-                if (currentDepth == reader.Depth && reader.NodeType == XmlNodeType.EndElement && reader.Name.Equals(elementName))
-                {
-                    // Consume end element.
-                    reader.ReadEndElement();
                     return;
                 }
             }
