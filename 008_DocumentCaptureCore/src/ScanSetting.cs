@@ -334,16 +334,9 @@ namespace DocumentCapture.Core
                 }
                 return;
             }
-            try
+            using (StreamWriter sw = new StreamWriter(profilePath, false, Encoding.Default))
             {
-                using (StreamWriter sw = new StreamWriter(profilePath, false, Encoding.Default))
-                {
-                    sw.Write(CustomDSData);
-                }
-            }
-            catch (IOException)
-            {
-                throw;
+                sw.Write(CustomDSData);
             }
         }
 

@@ -403,14 +403,7 @@ namespace Mivolix.Action.Print
                 {
                     // If reading fails, the error is passed on to the caller with its original
                     // cause.
-                    try
-                    {
-                        decoder.ReadFile(FileName);
-                    }
-                    catch (Exception)
-                    {
-                        throw;
-                    }
+                    decoder.ReadFile(FileName);
 
                     // The PDF is decoded only once per instance; later calls reuse the decoder and
                     // only move currentIndex.
