@@ -604,6 +604,7 @@ namespace DcpServer {
             }
 
             DefaultTraceListener drl=null;
+            string error = null;
             if (string.IsNullOrEmpty(data) == false)
             {
                 byte[] rbuf = System.Convert.FromBase64String(data);
@@ -637,8 +638,14 @@ namespace DcpServer {
                         Directory.CreateDirectory(Path.Combine(
                                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                                 "Mivolix"));
+                    try
+                    {
                         CopyDcpsDirectory(dest, dirToSystem);
-                    ResumeTracing(drl,origLogFile);
+                    }
+                    finally
+                    {
+                        ResumeTracing(drl,origLogFile);
+                    }
                     
 
 
@@ -646,6 +653,7 @@ namespace DcpServer {
                 catch (Exception ex)
                 {
                     Debug.WriteLine(ex);
+                    error = ex.Message;
                 }
                 finally
                 {
@@ -667,7 +675,11 @@ namespace DcpServer {
 				
             }
             catch { }
-            
+            // A restore that failed is reported once the service runs again.
+            if (error != null)
+            {
+                throw new FaultException(error);
+            }
 
         }
 
@@ -679,11 +691,12 @@ namespace DcpServer {
                 failed = true;
             }
             catch { }
+            // A failed copy is passed on, so the restore reports it.
             if (!failed)
             {
+                ServiceUtility.CopyDirectory(tempFolder, dirToSystem);
                 try
                 {
-                    ServiceUtility.CopyDirectory(tempFolder, dirToSystem);
                     Directory.Delete(tempFolder);
                 }
                 catch { }

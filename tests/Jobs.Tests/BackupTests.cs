@@ -46,6 +46,10 @@ namespace Jobs.Tests
             Assert.Equal(new[] { id }, service.Jobs.GetDestinations(sid, folder));
             Assert.Equal(destination, service.Jobs.GetDestinationSettings(sid, folder, id));
 
+            // Data that is no backup is refused with a fault, and the restored state stays.
+            Assert.Throws<System.ServiceModel.FaultException>(() => service.Dcps.RestoreSystemFromBackupData(Convert.ToBase64String(new byte[] { 1, 2, 3 })));
+            Assert.Equal(Service.Xml(job), Service.Xml(service.Jobs.GetJobInfoFromUid(sid, job.Id)));
+
             service.Jobs.DeleteJob(sid, job.Id);
             service.Jobs.DeleteDestinationSetting(sid, folder, id);
         }
