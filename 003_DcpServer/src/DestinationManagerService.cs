@@ -396,23 +396,24 @@ namespace DcpServer
             }
 
             IAction action = null;
-            DestinationDataStore store = null;
+            // The final save needs the store; if getting it throws, the error reaches the caller.
+            DestinationDataStore store = GetDestinationDataStore(scannerId);
 
             //Try to find this action from store.
             try
             {
-                // Also sets store, which the final save needs; if getting the store throws, store
-                // stays null and nothing is saved even when a new action is built below.
-                store = GetDestinationDataStore(scannerId);
-
                 action = store.CreateAction(destinationTypeId, destinationId);
 
                 if (action != null)
                 {
-                    // An exception while applying is swallowed with action already set, so the
-                    // fallback below does not run and this action still goes on to be saved.
+                    // The fault for a missing or malformed Id reaches the caller, and nothing is
+                    // saved.
                     ApplySettings(action, settings);
                 }
+            }
+            catch (FaultException)
+            {
+                throw;
             }
             catch
             {
@@ -422,7 +423,8 @@ namespace DcpServer
             try
             {
                 // Runs when the stored file is missing or cannot be loaded; a failure here leaves
-                // action null, so nothing is saved.
+                // action null, so nothing is saved, and the fault for a missing or malformed Id
+                // reaches the caller.
                 if (action == null)
                 {
                     DestinationDefinition def = GetDestinationDefinition(destinationTypeId);
@@ -431,6 +433,10 @@ namespace DcpServer
 
                     ApplySettings(action, settings);
                 }
+            }
+            catch (FaultException)
+            {
+                throw;
             }
             catch
             {

@@ -46,6 +46,13 @@ namespace Jobs.Tests
             service.Jobs.SaveDestinationSettings(sid, typeId, id, setting);
             Assert.Equal(setting, service.Jobs.GetDestinationSettings(sid, typeId, id));
 
+            // Settings without their Id are refused with a fault, and nothing of them is saved.
+            Dictionary<string, string> withoutId = new Dictionary<string, string>(setting);
+            withoutId.Remove("Id");
+            withoutId[property] = value;
+            Assert.Throws<System.ServiceModel.FaultException>(() => service.Jobs.SaveDestinationSettings(sid, typeId, id, withoutId));
+            Assert.Equal(setting, service.Jobs.GetDestinationSettings(sid, typeId, id));
+
             service.Jobs.DeleteDestinationSetting(sid, typeId, id);
             Assert.DoesNotContain(id, service.Jobs.GetDestinations(sid, typeId));
         }
