@@ -127,6 +127,38 @@ namespace Runner.Tests
             }
         }
 
+        /// <summary>
+        /// Asks for memory, as a transform of a large page may, and then copies the page it was given.
+        /// </summary>
+        private class CopyAfterMemoryRequest : IImageTransform
+        {
+            public event EventHandler RequestMemory;
+
+            public Image DoCommand(Image img)
+            {
+                RequestMemory(this, EventArgs.Empty);
+                return new Bitmap(img);
+            }
+        }
+
+        [Fact]
+        public void PagesOfATemporaryMultiPageFileKeepTheirFileAndTransformsGetTheirPage()
+        {
+            string pdf = Path.Combine(NewFolder(), "scan.pdf");
+            SavePdf(pdf, new[] { 108, 108 }, new[] { 216, 72 }, new[] { 72, 72 });
+            using (ImageDatabase db = new ImageDatabase())
+            {
+                Assert.True(db.AddImage(pdf, true));
+                db.RemoveAt(2);
+                db.DoImageTransform(0, new CopyAfterMemoryRequest());
+                Assert.Equal(new Size(300, 300), db.GetImage(0).Size);
+                // The file still holds page 2.
+                Assert.Equal(new Size(600, 200), db.GetImage(1).Size);
+                db.RemoveAt(1);
+                Assert.False(File.Exists(pdf));
+            }
+        }
+
         [Fact]
         public void JobChannelStartedHereIsReachedFromASecondProcess()
         {

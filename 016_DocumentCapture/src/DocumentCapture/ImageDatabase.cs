@@ -794,9 +794,10 @@ namespace DocumentCapture
 				{
 					string fileName = images[index].FileName;
 					// Lets the command ask for memory mid-run; the handler purges the decoded
-					// cache and forces a collection.
+					// cache, except the page the command works on, and forces a collection.
 					cmd.RequestMemory += new EventHandler(cmd_MemoryRequest);
 					Image img = GetImage(index);
+					cacheMgr.TransformFile = fileName;
 					using (CreateCacheLock())
 					{
 						using (Image resultImg = cmd.DoCommand(img))
@@ -840,14 +841,14 @@ namespace DocumentCapture
 		}
 
 		/// <summary>
-		/// When the old file was temporary it is deleted, after its decoded cache entry is released
-		/// so the file is not held open; an IOException queues it for a later retry. The entry is
-		/// then re-pointed at tempImgFile and its thumbnail is dropped so GetCachedThumbnail
-		/// rebuilds it.
+		/// When the old file was temporary and no other page uses it, it is deleted, after its
+		/// decoded cache entry is released so the file is not held open; an IOException queues it
+		/// for a later retry. The entry is then re-pointed at tempImgFile and its thumbnail is
+		/// dropped so GetCachedThumbnail rebuilds it.
 		/// </summary>
 		private void UpdateImageDbItem(int index, string tempImgFile, Image resultImg)
 		{
-			if (images[index].IsTemporary)
+			if (images[index].IsTemporary && !IsFileShared(images[index]))
 			{
 				cacheMgr.ClearCacheItem(images[index].FileName);
 				try
@@ -986,14 +987,15 @@ namespace DocumentCapture
 		private void RemoveItem(ImageDbItem item)
 		{
 			// The decoded cache entry is released before deletion so an open bitmap does not block
-			// it. An IOException queues the file for a later retry, a SecurityException leaves it
-			// in place, and the entry is removed in every case. The thumbnail is not dropped here.
+			// it. A file that another page still uses stays. An IOException queues the file for a
+			// later retry, a SecurityException leaves it in place, and the entry is removed in
+			// every case. The thumbnail is not dropped here.
 			if (item.IsTemporary)
 			{
 				try
 				{
 					cacheMgr.ClearCacheItem(item.FileName);
-					if (File.Exists(item.FileName))
+					if (File.Exists(item.FileName) && !IsFileShared(item))
 					{
 						File.Delete(item.FileName);
 					}
@@ -1007,6 +1009,15 @@ namespace DocumentCapture
 				}
 			}
 			images.Remove(item);
+		}
+
+		/// <summary>
+		/// True while another entry, such as another page of the same multi-page file, uses the
+		/// item's file.
+		/// </summary>
+		private bool IsFileShared(ImageDbItem item)
+		{
+			return images.Exists(other => other != item && other.FileName == item.FileName);
 		}
 
 		public void RemoveAt(int index)
@@ -1086,7 +1097,7 @@ namespace DocumentCapture
 
 		/// <summary>
 		/// Changes an entry only if it is currently temporary: the old temporary file is deleted or
-		/// queued, and the new file is decoded to refresh metadata. For a non-temporary entry img
+		/// queued unless another page uses it, and the new file is decoded to refresh metadata. For a non-temporary entry img
 		/// stays null and nothing is updated. If decoding fails the entry keeps the new FileName
 		/// but its old metadata.
 		/// </summary>
@@ -1101,7 +1112,10 @@ namespace DocumentCapture
 					cacheMgr.ClearCacheItem(images[index].FileName);
 					try
 					{
-						File.Delete(images[index].FileName);
+						if (!IsFileShared(images[index]))
+						{
+							File.Delete(images[index].FileName);
+						}
 					}
 					catch (System.Exception)
 					{
@@ -1836,6 +1850,12 @@ namespace DocumentCapture
 			/// </summary>
 			bool isCacheLocked = false;
 
+			/// <summary>
+			/// The file whose decoded image a running transform works on; while the cache is
+			/// locked, PurgeAllCache leaves it, and unlocking forgets it.
+			/// </summary>
+			public string TransformFile { get; set; }
+
 			List<CachedImage> cacheList = new List<CachedImage>();
 			#endregion
 
@@ -1921,6 +1941,7 @@ namespace DocumentCapture
 			protected void UnlockCache()
 			{
 				isCacheLocked = false;
+				TransformFile = null;
 			}
 
 			public CacheLock CreateLock()
@@ -1930,7 +1951,7 @@ namespace DocumentCapture
 
 			/// <summary>
 			/// Unlocked, every cached image is disposed; locked, only those decoded on the calling
-			/// thread.
+			/// thread, except the transform's.
 			/// </summary>
 			public void PurgeAllCache()
 			{
@@ -1957,7 +1978,7 @@ namespace DocumentCapture
 				while (i < cacheList.Count)
 				{
 					var item = cacheList[i];
-					if (item.AttachedThreadId == System.Threading.Thread.CurrentThread.ManagedThreadId)
+					if (item.AttachedThreadId == System.Threading.Thread.CurrentThread.ManagedThreadId && item.FileName != TransformFile)
 					{
 						item.Image.Dispose();
 						cacheList.Remove(item);
