@@ -108,6 +108,9 @@ namespace Destinations.Tests
             Assert.False(Directory.Exists(Path.Combine(server.Root, "denied")));
             action = Destination("", "secret", false);
             Assert.True((bool)action.GetType().GetMethod("TestConnection").Invoke(action, null));
+            // With no address set, the check fails too.
+            Plugin.Set(action, "TargetUri", null);
+            Assert.False((bool)action.GetType().GetMethod("TestConnection").Invoke(action, null));
         }
 
         [Fact]

@@ -225,7 +225,7 @@ namespace Mivolix.Action.SharePoint
 		/// <returns></returns>
 		private static Uri GetTargetFolderProper(Uri oldUri)
 		{
-			string oldUriString = oldUri.ToString();
+			string oldUriString = oldUri == null ? null : oldUri.ToString();
 			if (string.IsNullOrEmpty(oldUriString))
 			{
 				return oldUri;
@@ -322,7 +322,8 @@ namespace Mivolix.Action.SharePoint
 		private Uri CreateFolder(ICredentials credentials, Uri targetUri, IFileInfo fileInfo)
 		{
 			// baseUri starts at the root target, so a missing or empty folder property, or any
-			// exception along the way, makes the file go into the root folder.
+			// exception along the way other than a refused request, makes the file go into the
+			// root folder.
 			Uri baseUri = targetUri;
 
 			try
@@ -344,8 +345,8 @@ namespace Mivolix.Action.SharePoint
 
 					targetUri = GetTargetFolderProper(targetUri);
 					// If the check returns false, the folder is created with a POST. The base
-					// moves into the subfolder either way, and if the POST throws, the catch keeps
-					// baseUri at the root.
+					// moves into the subfolder either way, and if the POST is refused, the run
+					// fails.
 					if (!CreateFolder(credentials, new Uri(targetUri, targetFolder)))
 					{
 						CreateFolder(targetUri, credentials, targetFolder);
@@ -356,6 +357,10 @@ namespace Mivolix.Action.SharePoint
 						baseUri = new Uri(targetUri, targetFolder);
 					}
 				}
+			}
+			catch (WebException e)
+			{
+				throw new ActionException(ResourceStrings.ActionError() + ActionConstant.CONST_ERRORMESSAGE_STRING_1 + e.Message + ActionConstant.CONST_ERRORMESSAGE_STRING_2, e);
 			}
 			catch (Exception)
 			{
@@ -742,6 +747,11 @@ namespace Mivolix.Action.SharePoint
 					{
 						return false;
 					}
+				}
+				// With no address set there is nothing to reach.
+				else
+				{
+					return false;
 				}
 
 				//認証設定
