@@ -57,9 +57,11 @@ namespace Ftp.Tests
             FtpActionImpl action = CreateAction("secret", false);
             action.AddFile(new SavedFile(NewFile("a.jpg", "first"), "job1"));
             action.AddFile(new SavedFile(NewFile("b.jpg", "second"), null));
+            action.AddFile(new SavedFile(NewFile("c.jpg", "third"), Path.Combine("job3", "2026", "12")));
             action.DoAction();
             Assert.Equal("first", File.ReadAllText(Path.Combine(server.Root, "job1", "a.jpg")));
             Assert.Equal("second", File.ReadAllText(Path.Combine(server.Root, "b.jpg")));
+            Assert.Equal("third", File.ReadAllText(Path.Combine(server.Root, "job3", "2026", "12", "c.jpg")));
         }
 
         [Fact]

@@ -343,11 +343,16 @@ namespace Mivolix.Action.Ftp
 					if (!path.EndsWith("/")) {
 						path = path + "/";
 					}
-					// Existence is checked by listing the folder; MakeDirectory then issues one
-					// make-directory request for the whole relative path.
+					// Existence is checked by listing the folder; a missing one is made one level
+					// at a time, as a server makes no parents with it.
 					if (!ExistsDirectory(credentials, new Uri(destUri, path).ToString()))
 					{
-						MakeDirectory(destUri, credentials, path);
+						for (int end = path.IndexOf('/'); end >= 0; end = path.IndexOf('/', end + 1)) {
+							string level = path.Substring(0, end + 1);
+							if (!ExistsDirectory(credentials, new Uri(destUri, level).ToString())) {
+								MakeDirectory(destUri, credentials, level);
+							}
+						}
 						uploadUri = new Uri(destUri, path);
 					}
 					else {
@@ -404,9 +409,11 @@ namespace Mivolix.Action.Ftp
 		/// <summary>
 		/// ディレクトリの存在を確認する
 		/// </summary>
-		static bool ExistsDirectory(ICredentials credentials, string path)
+		bool ExistsDirectory(ICredentials credentials, string path)
 		{
-			WebRequest listRequest = WebRequest.Create(path);
+			FtpWebRequest listRequest = (FtpWebRequest)WebRequest.Create(path);
+			listRequest.EnableSsl = UseSsl;
+			listRequest.UsePassive = UsePassive;
 			listRequest.Credentials = credentials;
 			listRequest.Method = WebRequestMethods.Ftp.ListDirectory;
 
