@@ -37,6 +37,65 @@ namespace Ftp.Tests
         }
 
         [Fact]
+        public void SettingDialog_RefusedEditsThatAreCancelledLeaveTheDestination()
+        {
+            IActionSettingUI ui = new SettingUIFactory().Create(FtpDestinationTests.TypeId);
+            FtpActionImpl office = new FtpActionImpl { Name = "Office", DestinationUri = server.Uri };
+            ui.SetActions(new IAction[] { office, new FtpActionImpl { Name = "Home", DestinationUri = server.Uri } });
+            using (Form form = (Form)ui)
+            {
+                form.Show();
+                ListBox list = (ListBox)form.Controls["listBox_actions"];
+                list.SelectedIndex = 0;
+                // A name in use, then an address without a scheme: each is refused with a message,
+                // and the dialog that opens again is cancelled.
+                Assert.Equal(1, Edit(form, new[] { "Home", "ftp://127.0.0.1/other/" }, null));
+                Assert.Equal(1, Edit(form, new[] { "Branch", "127.0.0.1/other/" }, null));
+                Assert.Equal("Office (" + server.Uri + ")", list.GetItemText(list.Items[0]));
+                Assert.Equal(0, Edit(form, new[] { "Branch", "ftp://127.0.0.1/other/" }));
+                Assert.Equal("Branch (ftp://127.0.0.1/other/)", list.GetItemText(list.Items[0]));
+            }
+        }
+
+        /// <summary>
+        /// Clicks Edit and answers each detail dialog that opens with the next name and address and
+        /// OK, or with Cancel for null; message boxes are closed and counted.
+        /// </summary>
+        private static int Edit(Form form, params string[][] answers)
+        {
+            Queue<string[]> queue = new Queue<string[]>(answers);
+            int messages = 0;
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Form open in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                    {
+                        FtpDetailSettingForm detail = open as FtpDetailSettingForm;
+                        if (open.GetType().Name == "MessageBoxForm")
+                        {
+                            messages++;
+                            open.Close();
+                        }
+                        else if (detail != null && detail.Visible && queue.Count > 0)
+                        {
+                            string[] answer = queue.Dequeue();
+                            if (answer != null)
+                            {
+                                detail.HostName = answer[0];
+                                detail.SiteAddress = answer[1];
+                            }
+                            detail.DialogResult = answer != null ? DialogResult.OK : DialogResult.Cancel;
+                        }
+                    }
+                };
+                timer.Start();
+                ((Button)form.Controls["button_edit"]).PerformClick();
+            }
+            return messages;
+        }
+
+        [Fact]
         public void DetailDialog_CheckReportsSuccessAgainstTheServer_FailureOnAClosedPort()
         {
             Assert.Equal("Information", Check(server.Uri));

@@ -3,8 +3,8 @@
  * address. SetActions fills the list and GetActions returns the current items as an array. Add and
  * Edit both go through EditAction. EditAction opens FtpDetailSettingForm prefilled from one item,
  * copies the accepted values back into that same object, and reopens the dialog while the name
- * clashes with another item. The Add button stays disabled whenever the list holds 30 or more
- * items.
+ * clashes with another item or the site address is not an absolute URI. The Add button stays
+ * disabled whenever the list holds 30 or more items.
  */
 using Mivolix.Action.Ftp;
 using System;
@@ -98,15 +98,15 @@ namespace Mivolix.Action
         }
 
         /// <summary>
-        /// Compares names against every listed item except the same object. An item being edited
-        /// therefore never clashes with itself, while a new item not yet in the list clashes with
-        /// any item of equal name.
+        /// Compares the name against every listed item except the same object. An item being
+        /// edited therefore never clashes with itself, while a new item not yet in the list clashes
+        /// with any item of equal name.
         /// </summary>
-        private bool HasDuplicateName(IAction adapter)
+        private bool HasDuplicateName(IAction adapter, string name)
         {
             foreach (IAction action in this.actionsListBox.Items)
             {
-                if ((action.Name == adapter.Name) && !ReferenceEquals(action, adapter))
+                if ((action.Name == name) && !ReferenceEquals(action, adapter))
                 {
                     return true;
                 }
@@ -115,9 +115,10 @@ namespace Mivolix.Action
         }
 
         /// <summary>
-        /// Values are copied into the adapter before the name check, so a clash reopens the dialog
-        /// showing the rejected values. The result is that of the last dialog shown, and it is OK
-        /// only once a unique name was accepted.
+        /// Values are copied into the adapter only once the name is unique and the site address is
+        /// an absolute URI; otherwise a message is shown and the dialog opens again with the
+        /// rejected values. The result is that of the last dialog shown, and it is OK only once the
+        /// values were accepted.
         /// </summary>
         private DialogResult EditAction(FtpActionImpl ftpAdapter)
         {
@@ -132,15 +133,23 @@ namespace Mivolix.Action
                 OverwriteFile = ftpAdapter.OverwriteFie
             })
             {
-                if (form.ShowDialog() == DialogResult.OK)
+                while (form.ShowDialog() == DialogResult.OK)
                 {
-                    // new Uri throws UriFormatException when the site address isn't an absolute
-                    // URI.
-                    ApplySettings(ftpAdapter, form);
-                    if (this.HasDuplicateName(ftpAdapter))
+                    if (this.HasDuplicateName(ftpAdapter, form.HostName))
                     {
                         MessageBox.Show(LocalizedStrings.t());
-                        return this.EditAction(ftpAdapter);
+                        continue;
+                    }
+                    // new Uri throws UriFormatException when the site address isn't an absolute
+                    // URI; the check's failure message is shown then.
+                    try
+                    {
+                        ApplySettings(ftpAdapter, form);
+                        break;
+                    }
+                    catch (UriFormatException)
+                    {
+                        MessageBox.Show(LocalizedStrings.q(), LocalizedStrings.s(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     }
                 }
                 return form.DialogResult;
@@ -160,8 +169,9 @@ namespace Mivolix.Action
 
         private static void ApplySettings(FtpActionImpl adapter, FtpDetailSettingForm detailForm)
         {
-            adapter.Name = detailForm.HostName;
+            // The address goes first, so an address that is refused leaves the name as it was.
             adapter.DestinationUri = new Uri(detailForm.SiteAddress);
+            adapter.Name = detailForm.HostName;
             adapter.Password = detailForm.Password;
             adapter.UserName = detailForm.UserName;
             adapter.UsePassive = detailForm.UsePassive;
