@@ -256,6 +256,17 @@ namespace Mail.Tests
         }
 
         [Fact]
+        public void ReportsCountThePagesOfTheirOwnPeriod()
+        {
+            DcpServer.Reporting.ReportManager manager = new DcpServer.Reporting.ReportManager(Guid.NewGuid());
+            DateTime day = new DateTime(2026, 3, 2, 12, 0, 0, DateTimeKind.Utc);
+            manager.AddLogEntry(day, DcpEventLogEntryType.Information, (int)JobEventQualifies.EndSuccess, Guid.NewGuid(), Guid.NewGuid(), Guid.Empty, 3);
+            manager.AddLogEntry(day.AddDays(1), DcpEventLogEntryType.Information, (int)JobEventQualifies.EndError, Guid.NewGuid(), Guid.NewGuid(), Guid.Empty, 4);
+            Assert.Equal(3, manager.GenerateReport(day.Date, day.Date.AddDays(1)).TotalScan);
+            Assert.Equal(4, manager.GenerateReport(day.Date.AddDays(1), day.Date.AddDays(2)).TotalScan);
+        }
+
+        [Fact]
         public void DiskWarningIsMailedOnceADay()
         {
             ScannerUserGroup group = SaveGroup(new Guid[0], Notify(ScheduleType.OnEvent, 0));

@@ -473,6 +473,7 @@ namespace DcpServer.Reporting
             Dictionary<Guid, JobStatus> jobStatusTable = new Dictionary<Guid, JobStatus>();
             long errorCount = 0;
             long successCount = 0;
+            this.scanCount = 0;
             for (int i = indexFrom; i <= indexTo; i++)
             {
                 // Every entry in the window registers its job, so a job with only start events
