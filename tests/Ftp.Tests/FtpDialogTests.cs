@@ -65,34 +65,46 @@ namespace Ftp.Tests
         {
             Queue<string[]> queue = new Queue<string[]>(answers);
             int messages = 0;
+            ClickAnswering((Button)form.Controls["button_edit"], delegate(Form open)
+            {
+                FtpDetailSettingForm detail = open as FtpDetailSettingForm;
+                if (open.GetType().Name == "MessageBoxForm")
+                {
+                    messages++;
+                    open.Close();
+                }
+                else if (detail != null && detail.Visible && queue.Count > 0)
+                {
+                    string[] answer = queue.Dequeue();
+                    if (answer != null)
+                    {
+                        detail.HostName = answer[0];
+                        detail.SiteAddress = answer[1];
+                    }
+                    detail.DialogResult = answer != null ? DialogResult.OK : DialogResult.Cancel;
+                }
+            });
+            return messages;
+        }
+
+        /// <summary>
+        /// Clicks the button and, while the dialogs it opens wait for a user, hands every open form
+        /// to answer on a timer's tick.
+        /// </summary>
+        private static void ClickAnswering(Button button, Action<Form> answer)
+        {
             using (Timer timer = new Timer { Interval = 100 })
             {
                 timer.Tick += delegate
                 {
                     foreach (Form open in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
                     {
-                        FtpDetailSettingForm detail = open as FtpDetailSettingForm;
-                        if (open.GetType().Name == "MessageBoxForm")
-                        {
-                            messages++;
-                            open.Close();
-                        }
-                        else if (detail != null && detail.Visible && queue.Count > 0)
-                        {
-                            string[] answer = queue.Dequeue();
-                            if (answer != null)
-                            {
-                                detail.HostName = answer[0];
-                                detail.SiteAddress = answer[1];
-                            }
-                            detail.DialogResult = answer != null ? DialogResult.OK : DialogResult.Cancel;
-                        }
+                        answer(open);
                     }
                 };
                 timer.Start();
-                ((Button)form.Controls["button_edit"]).PerformClick();
+                button.PerformClick();
             }
-            return messages;
         }
 
         [Fact]
@@ -112,22 +124,16 @@ namespace Ftp.Tests
             ui.SelectedAction = new FtpActionImpl { Name = "Office", DestinationUri = uri, UserName = "scan", Password = "secret" };
             string alert = null;
             using (Form form = (Form)ui)
-            using (Timer timer = new Timer { Interval = 100 })
             {
-                timer.Tick += delegate
-                {
-                    foreach (Form open in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
-                    {
-                        if (open.GetType().Name == "MessageBoxForm")
-                        {
-                            alert = open.GetType().GetField("alert_type", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open).ToString();
-                            open.Close();
-                        }
-                    }
-                };
                 form.Show();
-                timer.Start();
-                ((Button)form.Controls["button_check"]).PerformClick();
+                ClickAnswering((Button)form.Controls["button_check"], delegate(Form open)
+                {
+                    if (open.GetType().Name == "MessageBoxForm")
+                    {
+                        alert = open.GetType().GetField("alert_type", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open).ToString();
+                        open.Close();
+                    }
+                });
             }
             return alert;
         }
