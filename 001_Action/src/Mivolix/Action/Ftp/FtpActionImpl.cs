@@ -344,12 +344,13 @@ namespace Mivolix.Action.Ftp
 						path = path + "/";
 					}
 					// Existence is checked by listing the folder; a missing one is made one level
-					// at a time, as a server makes no parents with it.
+					// at a time, as a server makes no parents with it. The last level is the folder
+					// itself, just found missing.
 					if (!ExistsDirectory(credentials, new Uri(destUri, path).ToString()))
 					{
 						for (int end = path.IndexOf('/'); end >= 0; end = path.IndexOf('/', end + 1)) {
 							string level = path.Substring(0, end + 1);
-							if (!ExistsDirectory(credentials, new Uri(destUri, level).ToString())) {
+							if (level == path || !ExistsDirectory(credentials, new Uri(destUri, level).ToString())) {
 								MakeDirectory(destUri, credentials, level);
 							}
 						}
