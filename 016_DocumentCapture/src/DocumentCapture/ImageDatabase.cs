@@ -1097,9 +1097,9 @@ namespace DocumentCapture
 
 		/// <summary>
 		/// Changes an entry only if it is currently temporary: the old temporary file is deleted or
-		/// queued unless another page uses it, and the new file is decoded to refresh metadata. For a non-temporary entry img
-		/// stays null and nothing is updated. If decoding fails the entry keeps the new FileName
-		/// but its old metadata.
+		/// queued unless another page uses it, and the new file is decoded to refresh metadata. For
+		/// a non-temporary entry img stays null and nothing is updated. If decoding fails the entry
+		/// keeps the new FileName but its old metadata.
 		/// </summary>
 		public void SetImage(Guid imageId, string fileName, bool isTemporary)
 		{
